@@ -135,7 +135,7 @@ namespace Quarovan.FlowSlide.Data
             InformationMessage = "";
 
             // Global:
-            var isTooFineSandWarning = ResultsGlobal.ResultOfBreachingCheckNeededToGetGlobalResult == CalculationResultType.ResultFailed &&
+            var isTooFineSandWarning = ResultsGlobal.ResultOfBreachingCheckNeededToGetGlobalResult == AssessmentResultType.Pass &&
                                    flowSlideProject.FlowSlideCalculationParameters.CalculationParametersGeneral
                                        .SandParticleSizeType == Data.CalculationParameters.SandParticleSizeType.TooFineSand;
 
@@ -157,7 +157,7 @@ namespace Quarovan.FlowSlide.Data
                                       AssessmentResultType.Fail;
 
             // First check cases that lead to a failed check
-            if (ResultsGlobal.ArtificialAndNonDensifiedSandyForeland == CalculationResultType.ResultFailed)
+            if (ResultsGlobal.ArtificialAndNonDensifiedSandyForeland == AssessmentResultType.Pass)
             {
                 OverallCalculationResults = CalculationResultType.ResultFailed;
                 InformationMessage += TranslateHelper.Translate(this, "OverallCheckFails");
@@ -169,7 +169,7 @@ namespace Quarovan.FlowSlide.Data
                 return;
             }
 
-            if (ResultsGlobal.FlowSlidePossibleBasedOnSteepestSlopeOver5M == CalculationResultType.ResultFailed)
+            if (ResultsGlobal.FlowSlidePossibleBasedOnSteepestSlopeOver5M == AssessmentResultType.Pass)
             {
                 OverallCalculationResults = CalculationResultType.ResultFailed;
                 InformationMessage += TranslateHelper.Translate(this, "OverallCheckFails");

@@ -153,7 +153,7 @@ namespace Quarovan.FlowSlide.Data
         {
             bool calcCompliesWithoutFlatBanks = false;
             FillMinimalTaludNoBanks();
-            if (this.SandTypeUserDefined != SandParticleSizeType.MediumSand)
+            if (this.SandTypeUserDefined != SandParticleSizeType.TooFineSand)
             {
                 calcCompliesWithoutFlatBanks = true;
                 for (int i = 0; i < TaludSurfacePointList.Count; i++)

@@ -550,7 +550,7 @@ namespace Quarovan.FlowSlide.Data
             {
                 solution = true;
             }
-            if (AveragedD50Over5M <= 0.0002 && AveragedD15Over5M <= 0.0001 && UserDefinedSandType == SandParticleSizeType.FineSand)
+            if (AveragedD50Over5M <= 0.0002 && AveragedD15Over5M <= 0.0001 && UserDefinedSandType == SandParticleSizeType.TooFineSand)
             {
                 solution = true;
             }
@@ -569,7 +569,7 @@ namespace Quarovan.FlowSlide.Data
             {
                 solution = true;
             }
-            if (AveragedD50Over5M <= 0.0002 && UserDefinedSandType == SandParticleSizeType.FineSand)
+            if (AveragedD50Over5M <= 0.0002 && UserDefinedSandType == SandParticleSizeType.TooFineSand)
             {
                 solution = true;
             }

@@ -16,7 +16,7 @@ namespace Quarovan.FlowSlide.Data
     /// <summary>
     /// Calculation calls H-M procedure for breach formation modelling. 
     /// </summary>
-    public class CalculationHMBreach : Calculation
+    public class CalculationHMBreach : Standard.Calculate.Calculation
     {
         #region Constants
 
@@ -266,7 +266,7 @@ namespace Quarovan.FlowSlide.Data
                      currentHeight < calculationParameters.MaxInitializationHeight + 1e-5;
                      currentHeight += calculationParameters.Interval)
                 {
-                    if (calculationParameters.FlowWidthType == BModel.VariableBasedOnFitting)
+                    if (calculationParameters.FlowWidthType == BModel.Fit)
                     {
                         // fitting of the flow width over the levels of the layers
                         double[] xVal, yVal;
@@ -589,7 +589,7 @@ namespace Quarovan.FlowSlide.Data
 
                                         // change of the flow width
                                         double delvoc = 0.0;
-                                        if (calculationParameters.FlowWidthType == BModel.VariableBasedOnFitting)
+                                        if (calculationParameters.FlowWidthType == BModel.Fit)
                                         {
                                             // fitted model
                                             widthCur = CurveFitter.EvaluateFit(calculationParameters.FlowWidthFitType, optFit.getParams(), zCur);

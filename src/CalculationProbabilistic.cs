@@ -8,7 +8,6 @@ using Quarovan.Mathematics;
 using Quarovan.FlowSlide.Data.Calculation;
 using Quarovan.Standard.EventPublisher;
 using Quarovan.Probabilistic;
-using Quarovan.FlowSlide.Data.FileManagement;
 using Quarovan.Standard;
 
 namespace Quarovan.FlowSlide.Data

@@ -12,7 +12,7 @@ namespace Quarovan.FlowSlide.Data
 	/// Runs the flow-slide stability check on a grid of xmax by ymax points under the slope and
 	/// marks points where the stability factor lambda comes out negative.
 	/// </summary>
-	public class CalculationSliq2D : Calculation
+	public class CalculationSliq2D : Standard.Calculate.Calculation
 	{
 		private double h0;
 		private double h1;

@@ -790,20 +790,20 @@ namespace Quarovan.FlowSlide.Data
                 flowSlideProject.ResultsGlobal.BeoordelingsNiveau = calculationParameters.BeoordelingsNiveau;
                 flowSlideProject.ResultsGlobal.SSignaleringPunt = calculationParameters.SignaleringsPunt;
                 flowSlideProject.ResultsGlobal.SVerwekingVloeiingsPunt = calculationParameters.VerwekingsVloeipunt;
-                // Each boolean criterion maps true to Passed and false to Failed.
-                flowSlideProject.ResultsGlobal.FlowSlideLeadsToDamage = calculationParameters.WouldFlowSlideLeadToDamage ? AssessmentResultType.Passed : AssessmentResultType.Failed;
+                // Each boolean criterion maps true to Pass and false to Fail.
+                flowSlideProject.ResultsGlobal.FlowSlideLeadsToDamage = calculationParameters.WouldFlowSlideLeadToDamage ? AssessmentResultType.Pass : AssessmentResultType.Fail;
                 flowSlideProject.ResultsGlobal.CriterionOnSlopeProtectionNotChecked = AssessmentResultType.NotAvailable;
 
-                flowSlideProject.ResultsGlobal.ArtificialAndNonDensifiedSandyForeland = calculationParameters.IsArtificialAndNonDensifiedSandyForeland ? AssessmentResultType.Passed : AssessmentResultType.Failed;
+                flowSlideProject.ResultsGlobal.ArtificialAndNonDensifiedSandyForeland = calculationParameters.IsArtificialAndNonDensifiedSandyForeland ? AssessmentResultType.Pass : AssessmentResultType.Fail;
                 flowSlideProject.ResultsGlobal.CotanSlopeTaludMin5M = calculationParameters.CotanSlopeTaludMin5m;
 
-                flowSlideProject.ResultsGlobal.FlowSlidePossibleBasedOnSteepestSlopeOver5M = calculationParameters.FlowSlidePossibleBasedOnSteepestSlopeOver5M ? AssessmentResultType.Passed : AssessmentResultType.Failed;
+                flowSlideProject.ResultsGlobal.FlowSlidePossibleBasedOnSteepestSlopeOver5M = calculationParameters.FlowSlidePossibleBasedOnSteepestSlopeOver5M ? AssessmentResultType.Pass : AssessmentResultType.Fail;
                 flowSlideProject.ResultsGlobal.CotanSlopeTalud = calculationParameters.CotanSlopeTalud;
-                flowSlideProject.ResultsGlobal.UnstableBreachingIsPossible = calculationParameters.IsUnstableBreachingPossible ? AssessmentResultType.Passed : AssessmentResultType.Failed;
-                flowSlideProject.ResultsGlobal.FlowSlidePossibleBasedOnAverageGeometryOnly = calculationParameters.FlowSlidePossibleBasedOnAverageGeometryOnly ? AssessmentResultType.Passed : AssessmentResultType.Failed;
-                flowSlideProject.ResultsGlobal.UserDefinedSandTypeIsCoherentCompareToInputtedD15AndD50 = calculationParameters.UserDefinedSandTypeIsCoherentCompareToInputtedDiametersD15AndD50 ? AssessmentResultType.Passed : AssessmentResultType.Failed;
-                flowSlideProject.ResultsGlobal.UserDefinedSandTypeIsCoherentCompareToInputtedD50Only = calculationParameters.UserDefinedSandTypeIsCoherentCompareToInputtedDiameterD50Only ? AssessmentResultType.Passed : AssessmentResultType.Failed;
-                flowSlideProject.ResultsGlobal.ResultOfBreachingCheckNeededToGetGlobalResult = calculationParameters.ResultOfBreachingCheckNeededToGetGlobalResult ? AssessmentResultType.Passed : AssessmentResultType.Failed; 
+                flowSlideProject.ResultsGlobal.UnstableBreachingIsPossible = calculationParameters.IsUnstableBreachingPossible ? AssessmentResultType.Pass : AssessmentResultType.Fail;
+                flowSlideProject.ResultsGlobal.FlowSlidePossibleBasedOnAverageGeometryOnly = calculationParameters.FlowSlidePossibleBasedOnAverageGeometryOnly ? AssessmentResultType.Pass : AssessmentResultType.Fail;
+                flowSlideProject.ResultsGlobal.UserDefinedSandTypeIsCoherentCompareToInputtedD15AndD50 = calculationParameters.UserDefinedSandTypeIsCoherentCompareToInputtedDiametersD15AndD50 ? AssessmentResultType.Pass : AssessmentResultType.Fail;
+                flowSlideProject.ResultsGlobal.UserDefinedSandTypeIsCoherentCompareToInputtedD50Only = calculationParameters.UserDefinedSandTypeIsCoherentCompareToInputtedDiameterD50Only ? AssessmentResultType.Pass : AssessmentResultType.Fail;
+                flowSlideProject.ResultsGlobal.ResultOfBreachingCheckNeededToGetGlobalResult = calculationParameters.ResultOfBreachingCheckNeededToGetGlobalResult ? AssessmentResultType.Pass : AssessmentResultType.Fail; 
                 // The screening succeeds only when no detailed assessment is needed.
                 flowSlideProject.ResultsGlobal.Succeeded = !calculationParameters.GedetaillleerdeToetsingNodig;
 

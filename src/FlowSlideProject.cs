@@ -264,7 +264,7 @@ namespace Quarovan.FlowSlide.Data
             {
                 return FlowSlideCalculationParameters.UseFlowSlideCalculation.
                            HasFlag(Quarovan.FlowSlide.Data.
-                                       CalculationParameters.UseFlowSlideCalculation.Global);
+                                       UseFlowSlideCalculation.Global);
             }
             // The four flag setters each rebuild the whole flag set from all four current values,
             // changing only their own one.
@@ -288,7 +288,7 @@ namespace Quarovan.FlowSlide.Data
             {
                 return FlowSlideCalculationParameters.UseFlowSlideCalculation.
                            HasFlag(Quarovan.FlowSlide.Data.
-                                       CalculationParameters.UseFlowSlideCalculation.Detailed);
+                                       UseFlowSlideCalculation.Detailed);
             }
             set
             {
@@ -310,7 +310,7 @@ namespace Quarovan.FlowSlide.Data
             {
                 return FlowSlideCalculationParameters.UseFlowSlideCalculation.
                            HasFlag(Quarovan.FlowSlide.Data.
-                                       CalculationParameters.UseFlowSlideCalculation.Sliq2D);
+                                       UseFlowSlideCalculation.Sliq2D);
             }
             set
             {
@@ -331,7 +331,7 @@ namespace Quarovan.FlowSlide.Data
             {
                 return FlowSlideCalculationParameters.UseFlowSlideCalculation.
                            HasFlag(Quarovan.FlowSlide.Data.
-                                       CalculationParameters.UseFlowSlideCalculation.HMBreach);
+                                       UseFlowSlideCalculation.HMBreach);
             }
             set
             {

@@ -157,7 +157,7 @@ namespace Quarovan.FlowSlide.Data.IO
             else
             {
                 var text = LocalizationManager.GetTranslatedText(typeof(ImportProjectDataFromDAMCsvFiles), "MissingFileId");
-                throw new CsvImporterSurfaceLinesException($"{surfaceLineCsvFile} : {text}");
+                throw new ImportProjectDataFromDAMCsvFilesException($"{surfaceLineCsvFile} : {text}");
             }
         }
 
@@ -180,7 +180,7 @@ namespace Quarovan.FlowSlide.Data.IO
             else
             {
                 var text = LocalizationManager.GetTranslatedText(typeof(ImportProjectDataFromDAMCsvFiles), "MissingFileId");
-                throw new CsvImporterSurfaceLinesException($"{characteristicPointsCsvFile} : {text}");
+                throw new ImportProjectDataFromDAMCsvFilesException($"{characteristicPointsCsvFile} : {text}");
             }
         }
 
@@ -241,7 +241,7 @@ namespace Quarovan.FlowSlide.Data.IO
             else
             {
                 var text = LocalizationManager.GetTranslatedText(typeof(ImportProjectDataFromDAMCsvFiles), "MissingFileId");
-                throw new CsvImporterSurfaceLinesException($"{soilProfileCsvFile} : {text}");
+                throw new ImportProjectDataFromDAMCsvFilesException($"{soilProfileCsvFile} : {text}");
             }
         }
     }
