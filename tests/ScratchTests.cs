@@ -1,0 +1,33 @@
+using System;
+using System.Linq;
+using Quarovan.Standard.Logging;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Quarovan.FlowSlide.Data.Tests
+{
+    public class ScratchTests
+    {
+        private readonly ITestOutputHelper output;
+        public ScratchTests(ITestOutputHelper output) { this.output = output; }
+
+        [Fact]
+        public void Scratch()
+        {
+            var project = TestProjects.Foreshore();
+            var calc = new FlowSlideCalculations { Progress = p => output.WriteLine("P " + p), TextualProgress = t => output.WriteLine("T " + t) };
+            calc.RunCalculation(project);
+            foreach (var m in LogManager.Messages) output.WriteLine("LOG " + m.Message);
+            foreach (var o in new object[] { project.ResultsCur, project.ResultsGlobal, project.ResultsProbabilistic, project.ResultsDetailed, project.Results })
+            {
+                output.WriteLine("== " + o.GetType().Name);
+                foreach (var p in o.GetType().GetProperties()) { try { output.WriteLine(p.Name + " = " + p.GetValue(o)); } catch (Exception e) { output.WriteLine(p.Name + " ! " + e.GetType().Name); } }
+            }
+            output.WriteLine("cur sch " + string.Join(" ", project.ResultsCur.SchematizationLine.Points.Select(p => $"({p.X:F2},{p.Z:F2})")));
+            output.WriteLine("glob sch " + string.Join(" ", project.ResultsGlobal.SchematizationLine.Points.Select(p => $"({p.X:F2},{p.Z:F2})")));
+            output.WriteLine("eval " + string.Join(" ", project.ResultsGlobal.EvaluationLine.Points.Select(p => $"({p.X:F2},{p.Z:F2})")));
+            output.WriteLine("det sch " + string.Join(" ", project.ResultsDetailed.SchematizationLine.Points.Select(p => $"({p.X:F2},{p.Z:F2})")));
+            output.WriteLine("prob sch " + string.Join(" ", project.ResultsProbabilistic.SchematizationLine.Points.Select(p => $"({p.X:F2},{p.Z:F2})")));
+        }
+    }
+}
