@@ -81,7 +81,7 @@ namespace Quarovan.FlowSlide.Data {
 		}
 
 		[Category("Calculation")]
-		[Description("Number of grid points in x-direction")]
+		[Description("Number of grid points in y-direction")]
 		[Label("Grid points in Y-direction")]
 		[XmlCategory("Input")]
 		public int YMax {

@@ -21,7 +21,8 @@ namespace Quarovan.FlowSlide.Data.Tests
             var clay = new Soil
             {
                 Name = "Clay", SoilType = SoilType.Clay, FrictionAngle = 20, DiameterD15 = 0.00004, DiameterD50 = 0.00008,
-                GammaKorrel = 26.5, Porosity = 0.5, AbovePhreaticLevel = 16, BelowPhreaticLevel = 17
+                GammaKorrel = 26.5, Porosity = 0.5, AbovePhreaticLevel = 16, BelowPhreaticLevel = 17,
+                ParM = 0.5, ParR = 2, ParS2 = 0.4, ParU = 0.5, ParV = 0.5, Ks0 = 5000, Gee = 1000, Evoldm = 50
             };
             project.Soils.Soils.Add(sand);
             project.Soils.Soils.Add(clay);
