@@ -36,10 +36,14 @@ namespace Quarovan.FlowSlide.Data.Tests
             return project;
         }
 
-        public static SurfaceLine2 Line(double forelandPointZ = 0, double crestX = 70)
+        public static SurfaceLine2 Line(double forelandPointZ = 0, double crestX = 70, bool withDitchBottom = false)
         {
             var line = new SurfaceLine2 { Name = "Line" };
             line.AddCharacteristicPoint(new GeometryPoint(0, 0, -12), CharacteristicPointType.DitchCenterSafetyLine);
+            if (withDitchBottom)
+            {
+                line.AddCharacteristicPoint(new GeometryPoint(5, 0, -11.5), CharacteristicPointType.DitchBottom);
+            }
             line.AddCharacteristicPoint(new GeometryPoint(10, 0, -11), CharacteristicPointType.DikeToeAtPolder);
             line.AddCharacteristicPoint(new GeometryPoint(crestX, 0, -1), CharacteristicPointType.DitchDikeSide);
             line.AddCharacteristicPoint(new GeometryPoint(90, 0, forelandPointZ), CharacteristicPointType.DitchPolderSide);
