@@ -65,11 +65,12 @@ namespace Quarovan.FlowSlide.Data
             SatisfyContan7 = Taludhelling > slopeCriterium1 * helling;
             SatisfyContan4 = Taludhelling > slopeCriterium2 * helling;
             SatisfyDensity3m = RelatieveDichtheid3m > 0.5;
+            SatisfyTwoRules = SatisfyContan4 && SatisfyDensity3m;
             calcBeschermingCUR113_1C1 = SatisfyBaldi;
             if (!calcBeschermingCUR113_1C1)
                 calcBeschermingCUR113_1C1 = SatisfyContan7;
             if (!calcBeschermingCUR113_1C1)
-                calcBeschermingCUR113_1C1 = SatisfyContan4 && SatisfyDensity3m;
+                calcBeschermingCUR113_1C1 = SatisfyTwoRules;
             return calcBeschermingCUR113_1C1;
         }
         private void FillTaludTables()

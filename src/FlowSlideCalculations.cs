@@ -574,7 +574,7 @@ namespace Quarovan.FlowSlide.Data
                     flowSlideProject.ResultsCur.SchematizationLine.Points.Add(new GeometryPoint(xPoint, 0.0, zPoint));
                 }
 
-                flowSlideProject.ResultsCur.Successful = false;
+                flowSlideProject.ResultsCur.Successful = true;
             }
             catch (Exception exception)
             {

@@ -919,8 +919,7 @@ namespace Quarovan.FlowSlide.Data
                 {
                     if (Math.Abs(surfaceLine.CharacteristicPoints[j].GeometryPoint.X - currentXCoor) < 0.001)
                     {
-                        var cp = calculatedSurfaceLine.CharacteristicPoints.Single(c => c.CharacteristicPointType == surfaceLine.CharacteristicPoints[j].CharacteristicPointType);
-                        cp.GeometryPoint = calculatedSurfaceLine.Geometry.Points[i];
+                        calculatedSurfaceLine.CharacteristicPoints[i].CharacteristicPointType = surfaceLine.CharacteristicPoints[j].CharacteristicPointType;
                         break;
                     }
                 }
@@ -984,7 +983,7 @@ namespace Quarovan.FlowSlide.Data
                         double addHeight = DetermineSubmergedHeight(soilprofile, surfaceLine.Geometry.Points[j].Z, freaticlevel);
                         if (j == indexWaterLevelInside)
                         {
-                            calculatedSurfaceLine.AddCharacteristicPoint(new GeometryPoint(surfaceLine.Geometry.Points[j].X + 5, 0.0, addHeight));
+                            calculatedSurfaceLine.AddCharacteristicPoint(new GeometryPoint(surfaceLine.Geometry.Points[j].X - 5, 0.0, addHeight));
                         }
                         calculatedSurfaceLine.AddCharacteristicPoint(new GeometryPoint(surfaceLine.Geometry.Points[j].X, 0.0, addHeight));
                     }
