@@ -10,6 +10,7 @@ using Quarovan.Geometry;
 using Quarovan.Geotechnics.GeotechnicalGeometry;
 using Quarovan.Geotechnics.Soils;
 using Quarovan.Geotechnics.SurfaceLines;
+using Quarovan.Standard.Units;
 
 namespace Quarovan.Geotechnics
 {
@@ -55,9 +56,15 @@ namespace Quarovan.Geotechnics.Soils
     {
         public string Name { get; set; }
         public SoilType SoilType { get; set; }
+        [Unit(UnitType.Angle)]
         public double FrictionAngle { get; set; }
+
+        [Unit(UnitType.m)]
         public double DiameterD15 { get; set; }
+
+        [Unit(UnitType.m)]
         public double DiameterD50 { get; set; }
+
         public double RelativeDensity { get; set; }
         public double StateParameter { get; set; }
         public double GammaKorrel { get; set; }

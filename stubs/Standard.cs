@@ -225,8 +225,9 @@ namespace Quarovan.Standard.Validation
             double distance = Distance(value) + Tolerance;
             if (double.IsNaN(value) || distance < 0 || (!Inclusive && distance == 0))
             {
+                string unitText = unit == Units.UnitType.None ? "" : " (" + unit + ")";
                 yield return new ValidationResult(ValidationResultType.Error,
-                    string.Format("{0} must be {1} {2} ({3})", propertyName, Relation, Value, unit), owner);
+                    string.Format("{0} must be {1} {2}{3}", propertyName, Relation, Value, unitText), owner);
             }
         }
 

@@ -41,7 +41,7 @@ namespace Quarovan.FlowSlide.Data.Validation
             var requiredCharacteristicPoints =
                 ((CharacteristicPointType[])Enum.GetValues(type)).Where(
                     cp => !cp.Equals(CharacteristicPointType.None)
-                          && MechanismSupport.IsMechanismVisible(cp)).ToList();
+                          && MechanismSupport.IsMechanismVisible(cp)).Distinct().ToList();
 
             MechanismSupport.Mechanisms = originalMechanisms;
 
