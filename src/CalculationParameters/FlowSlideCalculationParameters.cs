@@ -12,18 +12,19 @@ namespace Quarovan.FlowSlide.Data.CalculationParameters
     {
         private CalculationParametersHMBreach calculationParametersHMBreach;
         private CalculationParametersSliq2D calculationParametersSliq2D;
-        private CalculationParametersDetailed calculationParametersDetailed = new CalculationParametersDetailed();
+        private CalculationParametersDetailed calculationParametersDetailed;
         private CalculationParametersGeneral calculationParametersGeneral = new CalculationParametersGeneral();
         /// <summary>
         /// By default only the Global and Detailed calculations are switched on.
         /// </summary>
         private UseFlowSlideCalculation useFlowSlideCalculation = UseFlowSlideCalculation.Global | UseFlowSlideCalculation.Detailed;
         /// <summary>
-        /// Sliq2D and HMBreach are assigned through their properties so the visibility callbacks
-        /// are wired; the Detailed field initialiser bypasses its setter and gets no callback.
+        /// Detailed, Sliq2D and HMBreach are assigned through their properties so the visibility
+        /// callbacks are wired.
         /// </summary>
         public FlowSlideCalculationParameters()
         {
+            CalculationParametersDetailed = new CalculationParametersDetailed();
             CalculationParametersSliq2D = new CalculationParametersSliq2D();
             CalculationParametersHMBreach = new CalculationParametersHMBreach();
         }
