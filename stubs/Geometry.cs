@@ -3,14 +3,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Quarovan.Standard;
 
 namespace Quarovan.Geometry
 {
     /// <summary>
     /// A point; compared by reference, so a list finds the very instance.
     /// </summary>
-    public class GeometryPoint : IVisibleEnabled
+    public class GeometryPoint
     {
         public GeometryPoint()
         {
@@ -30,11 +29,6 @@ namespace Quarovan.Geometry
         public double X { get; set; }
         public double Y { get; set; }
         public double Z { get; set; }
-
-        public virtual bool IsVisible(string property)
-        {
-            return true;
-        }
 
         public virtual bool IsEnabled(string property)
         {

@@ -74,14 +74,10 @@ namespace Quarovan.Geotechnics.IO.Importers
                 }
                 catch (FormatException e)
                 {
-                    Report(string.Format("{0}, line {1}: {2}", Path.GetFileName(path), i + 1, e.Message));
+                    string message = string.Format("{0}, line {1}: {2}", Path.GetFileName(path), i + 1, e.Message);
+                    errorMessages.Add(new LogMessage(LogMessageType.Error, this, message));
                 }
             }
-        }
-
-        protected void Report(string message)
-        {
-            errorMessages.Add(new LogMessage(LogMessageType.Error, this, message));
         }
 
         protected static double Parse(string text)

@@ -39,7 +39,7 @@ namespace Quarovan.Probabilistic
         public double Deviation { get; set; }
 
         /// <summary>Whether the value varies: a Normal or LogNormal distribution with a deviation.</summary>
-        public bool IsVarying
+        internal bool IsVarying
         {
             get
             {
@@ -49,7 +49,7 @@ namespace Quarovan.Probabilistic
         }
 
         /// <summary>The value at standard normal u; the mean when the value does not vary.</summary>
-        public double GetValue(double u)
+        internal double GetValue(double u)
         {
             if (!IsVarying)
             {
@@ -88,9 +88,6 @@ namespace Quarovan.Probabilistic
     /// <summary>The share of one parameter in the design point.</summary>
     public class StochastPointAlpha
     {
-        public Stochast Stochast { get; set; }
-        public double Alpha { get; set; }
-
         /// <summary>The design value, in the parameter's own units.</summary>
         public double X { get; set; }
 
@@ -210,10 +207,7 @@ namespace Quarovan.Probabilistic.Calculation
                 {
                     double alpha = gradient[i] / length;
                     u[i] = -beta * alpha;
-                    designPoint.Alphas.Add(new StochastPointAlpha
-                    {
-                        Stochast = parameters[i], Alpha = alpha, X = parameters[i].GetValue(u[i]), InfluenceFactor = alpha * alpha
-                    });
+                    designPoint.Alphas.Add(new StochastPointAlpha { X = parameters[i].GetValue(u[i]), InfluenceFactor = alpha * alpha });
                 }
                 Evaluate(u);
                 project.DesignPoint = designPoint;
