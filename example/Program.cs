@@ -106,7 +106,7 @@ namespace Quarovan.FlowSlide.Example
         private static void PrintResults(FlowSlideProject project)
         {
             ResultsCur cur = project.ResultsCur;
-            Console.WriteLine("CUR check: successful {0}; relative density 1 m {1:F1} %, 3 m {2:F1} %; fictive depth {3:F2} m, slope 1:{4:F2}; two rules {5}",
+            Console.WriteLine("CUR check: successful {0}; relative density 1 m {1:F2}, 3 m {2:F2}; fictive depth {3:F2} m, slope 1:{4:F2}; two rules {5}",
                               cur.Successful, cur.RelDensity1m, cur.RelDensity3m, cur.FictiveDepth, cur.FictiveSlope, cur.SatisfyTwoRules);
             Console.WriteLine("Breaching check: complies {0}", cur.Succeeded);
             ResultsGlobal global = project.ResultsGlobal;

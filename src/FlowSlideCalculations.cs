@@ -513,11 +513,12 @@ namespace Quarovan.FlowSlide.Data
                 const double distance1 = 1.00;
                 const double distance2 = 0.10;
                 // Relative density is averaged over the top 1 m and the top 3 m below the crest,
-                // sampled every 0.1 m, and bounded by the channel bed level.
-                calculationParameters.RelatieveDichtheid1m = SurfaceConversion.DetermineAverageRelativeDensityOverDistance(soilProfile, edge, bedOfRiverLevel, distance1, distance2);
+                // sampled every 0.1 m, and bounded by the channel bed level; the averages are in %,
+                // the CUR rules take fractions.
+                calculationParameters.RelatieveDichtheid1m = SurfaceConversion.DetermineAverageRelativeDensityOverDistance(soilProfile, edge, bedOfRiverLevel, distance1, distance2) / 100.0;
 
                 const double distance3 = 3.00;
-                calculationParameters.RelatieveDichtheid3m = SurfaceConversion.DetermineAverageRelativeDensityOverDistance(soilProfile, edge, bedOfRiverLevel, distance3, distance2);
+                calculationParameters.RelatieveDichtheid3m = SurfaceConversion.DetermineAverageRelativeDensityOverDistance(soilProfile, edge, bedOfRiverLevel, distance3, distance2) / 100.0;
 
                 SurfaceLine2 adaptedSurfaceLine = SurfaceConversion.DetermineAdaptedSurfaceLine(LocBresSurfacePoints, surfaceLine, soilProfile, waterlevel);
                 calculationParameters.Taludhelling = SurfaceConversion.DetermineAverageSlope(adaptedSurfaceLine);

@@ -10,7 +10,7 @@ namespace Quarovan.FlowSlide.Data.Tests
     /// <summary>
     /// The CUR check on the test foreshore with the sand split at -2: Dr 40 above, Dr 70 below. From
     /// the crest (-1) the weakest 1 m window is all Dr 40 and the weakest 3 m window is
-    /// (1 * 40 + 2 * 70) / 3 = 60.
+    /// (1 * 40 + 2 * 70) / 3 = 60, in %; the rules take them as 0.4 and 0.6.
     /// </summary>
     public class CurTests
     {
@@ -44,14 +44,15 @@ namespace Quarovan.FlowSlide.Data.Tests
 
             ResultsCur cur = project.ResultsCur;
             Assert.True(cur.Successful);
-            Assert.Equal(40, cur.RelDensity1m, 9);
-            Assert.Equal(60, cur.RelDensity3m, 9);
+            Assert.Equal(0.4, cur.RelDensity1m, 9);
+            Assert.Equal(0.6, cur.RelDensity3m, 9);
             // The points from the foreland point down to the toe are kept as they are.
             AssertPoints(cur.NewSurfaceLine, 10, -11, 70, -1, 90, 0);
             Assert.Equal(10, cur.FictiveDepth, 9);
             Assert.Equal(6, cur.FictiveSlope, 9);
-            // 6 > 7 * (10 / 30)^(1/3) = 4.85.
-            Assert.True(cur.SatisfyBaldi && cur.SatisfyContan7 && cur.SatisfyContan4 && cur.SatisfyDensity3m && cur.SatisfyTwoRules);
+            // 6 > 7 * (10 / 30)^(1/3) = 4.85; Baldi needs more than 0.5 over 1 m.
+            Assert.False(cur.SatisfyBaldi);
+            Assert.True(cur.SatisfyContan7 && cur.SatisfyContan4 && cur.SatisfyDensity3m && cur.SatisfyTwoRules);
             AssertPoints(cur.SchematizationLine, 70, -1, 10, -11);
         }
 
