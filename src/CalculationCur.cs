@@ -209,7 +209,9 @@ namespace Quarovan.FlowSlide.Data
                     zBottom += h;
                 }
                 hCum += ASurfacePointLIst[i].Slope * h;
-                sTemp.AverageSlope = hCum / zBottom;
+                // A point still at the start level has no depth to average over; its own slope
+                // stands for the average.
+                sTemp.AverageSlope = zBottom > 0 ? hCum / zBottom : ASurfacePointLIst[i].Slope;
                 ASurfacePointLIst[i] = sTemp;
             }
         }

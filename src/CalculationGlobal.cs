@@ -375,7 +375,10 @@ namespace Quarovan.FlowSlide.Data
                 {
                     // Layers are assumed ordered from top to bottom. Whole layers above the depth
                     // are added, the layer that contains the depth is cut at it, and the loop
-                    // stops at the first layer below.
+                    // stops at the first layer below. Soil above the ground surface at this x is
+                    // taken off again, since the free water above the ground already stands there.
+                    if (SoilProfile.Layers[i].TopLevel > ToeOfLayerAtt_this_Point)
+                        TotalStress -= AddTotalStress(SoilProfile.Layers[i], WaterLevel, UnitWeightOfWater, Math.Max(ToeOfLayerAtt_this_Point, SoilProfile.Layers[i].BottomLevel));
                     if (SoilProfile.Layers[i].BottomLevel >= depth)
                     {
                         LayerTotalStress = AddTotalStress(SoilProfile.Layers[i], WaterLevel, UnitWeightOfWater, SoilProfile.Layers[i].BottomLevel);
@@ -710,7 +713,7 @@ namespace Quarovan.FlowSlide.Data
 
                     BetaRad = 1 - SinPhiInt;
                     var meanEffectiveStress = (effectivestress + 2 * BetaRad * effectivestress) / 3;
-                    var stressCorrection = totalstress + 2 * (BetaRad * effectivestress + waterstress);
+                    var stressCorrection = (totalstress + 2 * (BetaRad * effectivestress + waterstress)) / 3;
                     // From here on, m holds a normalised resistance based on the mean effective
                     // stress. It no longer holds the friction ratio used for EstimateRf above.
                     m = (qc - stressCorrection) / meanEffectiveStress;

@@ -149,12 +149,12 @@ namespace Quarovan.FlowSlide.Data
                             List<BreachSoilLayer> sandCluster = sandClusters[sandClusterCount];
                             List<BreachSoilLayer> sandClusterPart = SplitLayer(soilLayer, soilLayer.TopLevel, ditchBottomCharPoint.Z, splitLayerHeight);
                             sandCluster.AddRange(sandClusterPart);
-
-                            thickness = soilLayer.TopLevel - soilLayer.BottomLevel;
-                            totalFrictionAngle += soilLayer.Soil.FrictionAngle * thickness;
-                            totalDryDensity += soilLayer.Soil.GammaKorrel * 1000 / calculationParameters.g * thickness;
-                            totalDensity += thickness;
                         }                        
+
+                        thickness = soilLayer.TopLevel - soilLayer.BottomLevel;
+                        totalFrictionAngle += soilLayer.Soil.FrictionAngle * thickness;
+                        totalDryDensity += soilLayer.Soil.GammaKorrel * 1000 / calculationParameters.g * thickness;
+                        totalDensity += thickness;
                     }
                     else
                     {
@@ -415,6 +415,7 @@ namespace Quarovan.FlowSlide.Data
                             kwat                               = calculationParameters.g / (160 * kv) *
                                                                       (Math.Pow(p, 3) / Math.Pow(1 - p, 2) * Math.Pow(d15, 2));
                             soilLayer2.ComputedPermeability = kwat;
+                            delt                               = calculationParameters.dn / kwat;
 
                             // Porosity after the wall dilates by dn, used for the permeability of
                             // the loosened zone.
@@ -872,10 +873,16 @@ namespace Quarovan.FlowSlide.Data
 
             while (current_crit < calculationParameters.MaxInitializationHeight + 1e-5)
             {
-                critHMInfos = hmBreachInfos.Where(p => Math.Abs(p.CritHeight - current_crit) < EPSILON).ToList();
+                var heightInfos = hmBreachInfos.Where(p => Math.Abs(p.CritHeight - current_crit) < EPSILON).ToList();
+                // A height with no records ends the search, as in DetermineMaxList, for instance
+                // when the run stopped at a failed fit. A zero starting flux gives an infinite or
+                // NaN ratio.
+                if (heightInfos.Count == 0)
+                {
+                    break;
+                }
+                critHMInfos = heightInfos;
 
-                // A height with no records makes First or Last throw, and a zero starting flux
-                // gives an infinite or NaN ratio.
                 ratio = critHMInfos.Last().SZ / critHMInfos.First().SZ;
                 // A ratio equal to the threshold still sets the criterion but goes on searching;
                 // only a larger ratio ends the search.
@@ -895,8 +902,8 @@ namespace Quarovan.FlowSlide.Data
                 current_crit += calculationParameters.Interval;
             }
 
-            // When no height goes past the threshold, the records of the last height checked are
-            // returned.
+            // When no height goes past the threshold, the records of the last height with records
+            // are returned.
             return critHMInfos;
         }
 

@@ -92,7 +92,7 @@ namespace Quarovan.FlowSlide.Data
 				// Steps through the tabulated slopes from the gentlest up to beta. Points found
 				// unstable at a gentler slope are skipped at steeper ones, because CalcXY runs
 				// only for points not yet marked Instable.
-				for (int i = 1; i < maxhel && Helling(i) <= beta; i++)
+				for (int i = 1; i <= maxhel && Helling(i) <= beta; i++)
 				{
 					log.Add("hel=" + i);
 					model.Beta = Helling(i);
@@ -241,7 +241,7 @@ namespace Quarovan.FlowSlide.Data
 		}
 
 		/// <summary>
-		/// For a kinked slope, evaluates Ko and alfafit once for the lower tangent (model.Alfa) and
+		/// For a kinked slope, evaluates Ko and alfafit once for the upper tangent (model.Alfa) and
 		/// once for tgalf, then blends them linearly along xras. The second AlfMacht call leaves
 		/// the fields set for tgalf.
 		/// </summary>
@@ -707,8 +707,8 @@ namespace Quarovan.FlowSlide.Data
 			double num10 = model.CorrectedWidth;
 			if (model.Knik)
 			{
-				double lx = model.Hoogte1 / Math.Sin(Math.Atan(model.Alfa));
-				double ly = model.Hoogte2 / Math.Sin(Math.Atan(model.Beta));
+				double lx = model.Hoogte2 / Math.Sin(Math.Atan(model.Alfa));
+				double ly = model.Hoogte1 / Math.Sin(Math.Atan(model.Beta));
 				double l3 = num9 / Math.Sin(Math.Atan(model.Alfa));
 				double l4 = num9 / Math.Sin(Math.Atan(model.Beta));
 				Calc_Knik(model.Beta, num9, xras, yras, lx, ly, l3, l4, num10, ref num3, ref num2);

@@ -270,13 +270,14 @@ namespace Quarovan.FlowSlide.Data
 
                 //now the case for the schematization line
                 flowSlideProject.ResultsSliq2D.SchematizationLine.Points.Clear();
-                // The schematization line is extended horizontally at crest level to the largest
-                // surface X, and at foot level to the smallest surface X. It is then sorted, so
-                // the outcome does not depend on which side the river lies.
-                flowSlideProject.ResultsSliq2D.SchematizationLine.Points.Add(new GeometryPoint(flowSlideProject.SurfaceLine2.Geometry.GetMaxX(), 0, embankmentRiverSidePoint.Z));
+                // The schematization line is extended horizontally at crest level to the surface
+                // end on the crest's side, and at foot level to the end on the foot's side. It is
+                // then sorted by X.
+                bool crestAtLargerX = embankmentRiverSidePoint.X > embankmentGemaaktLandSidePoint.X;
+                flowSlideProject.ResultsSliq2D.SchematizationLine.Points.Add(new GeometryPoint(crestAtLargerX ? flowSlideProject.SurfaceLine2.Geometry.GetMaxX() : flowSlideProject.SurfaceLine2.Geometry.GetMinX(), 0, embankmentRiverSidePoint.Z));
                 flowSlideProject.ResultsSliq2D.SchematizationLine.Points.Add(embankmentRiverSidePoint);
                 flowSlideProject.ResultsSliq2D.SchematizationLine.Points.Add(embankmentGemaaktLandSidePoint);
-                flowSlideProject.ResultsSliq2D.SchematizationLine.Points.Add(new GeometryPoint(flowSlideProject.SurfaceLine2.Geometry.GetMinX(), 0, embankmentGemaaktLandSidePoint.Z));
+                flowSlideProject.ResultsSliq2D.SchematizationLine.Points.Add(new GeometryPoint(crestAtLargerX ? flowSlideProject.SurfaceLine2.Geometry.GetMinX() : flowSlideProject.SurfaceLine2.Geometry.GetMaxX(), 0, embankmentGemaaktLandSidePoint.Z));
                 flowSlideProject.ResultsSliq2D.SchematizationLine.SortPointsByXAscending();
 
                 //now the case for the new surface line

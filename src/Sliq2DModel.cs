@@ -245,7 +245,7 @@ namespace Quarovan.FlowSlide.Data {
 		public double Width {
 			get {
 				return Knik
-					       ? Hoogte1/Math.Sin(Math.Atan(Alfa)) + Hoogte2/Math.Sin(Math.Atan(Beta))
+					       ? Hoogte2/Math.Sin(Math.Atan(Alfa)) + Hoogte1/Math.Sin(Math.Atan(Beta))
 					       : Height/Math.Sin(Math.Atan(Beta));
 			}
 		}
@@ -340,9 +340,8 @@ namespace Quarovan.FlowSlide.Data {
 		[Validate]
 		public ValidationResult[] CheckHoogteAlfa()
 		{
-			// Tests the knik field, which the Knik property never sets (Knik is derived from
-			// Hoogte2). These checks run only when the field has been set to true.
-			if (this.knik) {
+			// Knik is derived from Hoogte2, so these checks run only for a slope with a knik.
+			if (this.Knik) {
 				if ((this.hoogte2 < 0.001 && Math.Abs(this.alfa) >= 0.0001) || (this.hoogte2 >= 0.001 && Math.Abs(this.alfa) < 0.0001)) {
 					return new[] { new ValidationResult(ValidationResultType.Error, "The values for Height-2 and Angle should either be both equal to zero or both greater than zero") };
 				}
@@ -354,9 +353,8 @@ namespace Quarovan.FlowSlide.Data {
 		[Validate]
 		public ValidationResult[] CheckHoogteVerhouding()
 		{
-			if (this.knik) {
-				// Divides by hoogte2. When hoogte2 is 0 the ratio is infinite and the warning is
-				// raised.
+			if (this.Knik) {
+				// Divides by hoogte2, which is above 0 for a slope with a knik.
 				if ((0.1 > (this.hoogte1 / this.hoogte2)) || (10.0 < (this.hoogte1 / this.hoogte2))) {
 					return new[] { new ValidationResult(ValidationResultType.Warning, "The calculation was made with an abnormal ratio for Height1/Height2. Therefor the results are very doubtfull.\nTo ensure an accurate calculation the folowing condition must met :0.1 <  ( Height1 / Height2 ) < 10.0") };
 				}
@@ -511,10 +509,10 @@ namespace Quarovan.FlowSlide.Data {
 		{
 			if (this.Knik && this.Alfa != 0.0) {
 				if (x < this.GetXKnik()) {
-					return this.Hoogte1 + x*this.Hoogte2/this.GetXKnik();
+					return this.Hoogte1 + (this.GetXKnik() - x)*this.Hoogte2/this.GetXKnik();
 				}
 				x -= this.GetXKnik();
-				return (this.GetXToe() - x)*this.Hoogte1/(this.GetXToe() - this.GetXKnik());
+				return (this.GetXToe() - this.GetXKnik() - x)*this.Hoogte1/(this.GetXToe() - this.GetXKnik());
 			} else {
 				return (this.GetXToe() - x)*this.Hoogte1/this.GetXToe();
 			}
@@ -523,11 +521,11 @@ namespace Quarovan.FlowSlide.Data {
 		public double GetXAtY(double y)
 		{
 			if (this.Knik && this.Alfa != 0.0) {
-				if (y > this.Hoogte2) {
-					return (1.0 - y/this.Hoogte1)*this.GetXKnik();
+				if (y > this.Hoogte1) {
+					return (1.0 - (y - this.Hoogte1)/this.Hoogte2)*this.GetXKnik();
 				}
 				y -= this.Hoogte1;
-				return this.GetXKnik() + (1.0 - y/this.Hoogte2)*(this.GetXToe() - this.GetXKnik());
+				return this.GetXKnik() - y/this.Hoogte1*(this.GetXToe() - this.GetXKnik());
 			} else {
 				return (1.0 - y/this.Hoogte1)*this.GetXToe();
 			}

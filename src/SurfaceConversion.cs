@@ -135,14 +135,16 @@ namespace Quarovan.FlowSlide.Data
                     }
                     else
                     {
-                        // The first layer of a run becomes the critical run at once, even if an
-                        // earlier run was thicker. The thicker one is restored when this run ends
-                        // and is compared again.
+                        // The first layer of a run becomes the critical run only if it is thicker
+                        // than the best so far; the whole run is compared again when it ends.
                         StartGrind = true;
                         TopLayerSearch = soilProfile.Layers[i].TopLevel;
                         BotLayerSearch = soilProfile.Layers[i].BottomLevel;
-                        TopCrit = TopLayerSearch;
-                        BotCrit = BotLayerSearch;
+                        if (TopLayerSearch - BotLayerSearch > TopCrit - BotCrit)
+                        {
+                            TopCrit = TopLayerSearch;
+                            BotCrit = BotLayerSearch;
+                        }
                     }
                 }
                 else
@@ -491,7 +493,7 @@ namespace Quarovan.FlowSlide.Data
             double AlluviumRightUp = calculation.FictiveChannelDepth - depthOldChannel;
             double newX = DtPoint.X - AlluviumRightUp * calculation.SlopeAverage;
             double newZ = PLLinePoint.Z + calculation.FictiveChannelDepth;
-            project.ResultsDetailed.SchematizationLine.Points.Add(new GeometryPoint(newX + 5, 0.0, newZ));
+            project.ResultsDetailed.SchematizationLine.Points.Add(new GeometryPoint(newX - 5, 0.0, newZ));
             project.ResultsDetailed.SchematizationLine.Points.Add(new GeometryPoint(newX, 0.0, newZ));
             // Stepping back the full fictive depth times the slope ends the slope at
             // DikeToeAtPolder level.

@@ -81,13 +81,7 @@ namespace Quarovan.FlowSlide.Data.Tests
         [Fact]
         public void AdaptedLineOfARiverAtLargeXExtendsAwayFromTheToe()
         {
-            SurfaceLine2 line = TestProjects.Line();
-            var mirrored = new SurfaceLine2();
-            foreach (CharacteristicPoint point in line.CharacteristicPoints.Reverse())
-            {
-                mirrored.AddCharacteristicPoint(new GeometryPoint(180 - point.X, 0, point.Z), point.CharacteristicPointType);
-            }
-            FlowSlideProject project = Project(-2, mirrored);
+            FlowSlideProject project = Project(-2, TestProjects.Mirrored(TestProjects.Line()));
 
             new FlowSlideCalculations().RunCalculation(project);
 

@@ -15,7 +15,6 @@ namespace Quarovan.FlowSlide.Data.Tests
             FlowSlideProject project = TestProjects.Foreshore();
             CalculationParametersDetailed detailed = project.FlowSlideCalculationParameters.CalculationParametersDetailed;
             detailed.RequiredProbabilityOfFailure = 1000;
-            detailed.ProbabilityOfFailureFlowSlide = 0.1;
             detailed.ConsideredDikeLength = 1000;
             detailed.MigrationVelocity = 1;
             detailed.CohesiveLayersFactor = 1;
@@ -54,9 +53,24 @@ namespace Quarovan.FlowSlide.Data.Tests
                                                   0.5 * Math.Pow(10 / 24.0, 5) * Math.Pow(2 / 3.0, 5)) * 0.025;
             Assert.Equal(1 - Math.Exp(-rate), detailed.OccuranceProbability, 12);
             Assert.Equal(detailed.OccuranceProbability * detailed.ProfileDamageProbability, detailed.ProbabilityOfFailure, 15);
-            Assert.Equal(0.1 / 1000, detailed.AllowableProbabilityOfFailure, 15);
+            // The flow slide's share of the required probability is left at its default, all of it.
+            Assert.Equal(1.0 / 1000, detailed.AllowableProbabilityOfFailure, 15);
             Assert.Equal(detailed.ProbabilityOfFailure < detailed.AllowableProbabilityOfFailure, detailed.Succeeded);
             Assert.NotEmpty(detailed.SchematizationLine.Points);
+        }
+
+        [Fact]
+        public void RightHandSchematizationRisesFromTheToeAwayFromTheRiver()
+        {
+            // River at large X: crest (110, -1), toe (170, -11). A fictive depth of 12 at slope 6 puts
+            // the crest 2 m higher and 12 m further from the river; the line runs on in X.
+            FlowSlideProject project = TestProjects.Foreshore();
+            project.SurfaceLine2 = TestProjects.Mirrored(TestProjects.Line());
+
+            new SurfaceConversion().DetailedCalculatedSurfaceRight(project, new CalculationDetailed { FictiveChannelDepth = 12, SlopeAverage = 6 });
+
+            Assert.Equal(new[] { 93.0, 98, 170, 175 }, project.ResultsDetailed.SchematizationLine.Points.Select(p => p.X));
+            Assert.Equal(new[] { 1.0, 1, -11, -11 }, project.ResultsDetailed.SchematizationLine.Points.Select(p => p.Z));
         }
 
         [Fact]

@@ -62,6 +62,54 @@ namespace Quarovan.FlowSlide.Data.Tests
         }
 
         [Fact]
+        public void BreachingCheckTakesAFlatBankAtTheCrestLevelAsItsOwnAverage()
+        {
+            // A bank from the crest (70, -1) to (62, -1), then 1:5.2 down 10 m to the toe: the bank
+            // lies at the start level, and the slope below meets the fine-sand table.
+            FlowSlideProject project = TestProjects.Foreshore();
+            project.SurfaceLine2.AddCharacteristicPoint(new GeometryPoint(62, 0, -1));
+            project.SurfaceLine2.SortPoints();
+
+            new FlowSlideCalculations().RunCalculation(project);
+
+            Assert.True(project.ResultsCur.Succeeded);
+        }
+
+        [Fact]
+        public void StressUnderTheChannelCountsTheFreeWaterAndOnlyTheSoilBelowTheBed()
+        {
+            // At the channel's deepest point (0, -12), 2 m into the sand: 14 m of water at 10 and
+            // 2 m of saturated sand at 26.5 * 0.6 + 0.4 * 10 = 19.9.
+            FlowSlideProject project = TestProjects.Foreshore();
+            var calculation = new CalculationGlobal { SurfaceLine = project.SurfaceLine2, SoilProfile = project.SoilProfile, WaterLevel = 2 };
+            double totalStress = 0, porePressure = 0;
+
+            calculation.CalculateStressesAtDepth(0, -14, 10, ref totalStress, ref porePressure);
+
+            Assert.Equal(14 * 10 + 2 * 19.9, totalStress, 9);
+            Assert.Equal(16 * 10, porePressure, 9);
+        }
+
+        [Fact]
+        public void CriticalLayerIsTheThickestRunOfLooseSand()
+        {
+            // Loose sand 0 to -6, clay, loose sand -8 to -10, clay: the later, thinner run loses.
+            Soil sand = TestProjects.Sand("Sand", 0.0003, 0.00015);
+            var clay = new Soil { SoilType = SoilType.Clay };
+            var profile = new SoilProfile1D { BottomLevel = -20 };
+            profile.Layers.Add(new SoilLayer1D { TopLevel = 0, Soil = sand });
+            profile.Layers.Add(new SoilLayer1D { TopLevel = -6, Soil = clay });
+            profile.Layers.Add(new SoilLayer1D { TopLevel = -8, Soil = sand });
+            profile.Layers.Add(new SoilLayer1D { TopLevel = -10, Soil = clay });
+            double top = 0, bottom = 0;
+
+            new SurfaceConversion().DetermineCriticalLayer(profile, ref top, ref bottom);
+
+            Assert.Equal(0, top);
+            Assert.Equal(-6, bottom);
+        }
+
+        [Fact]
         public void ArtificialForelandFailsTheOverallCheckWithItsInformationMessage()
         {
             FlowSlideProject project = TestProjects.Foreshore();

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Quarovan.FlowSlide.Data.Results;
 using Quarovan.Geotechnics.Soils;
@@ -50,6 +52,42 @@ namespace Quarovan.FlowSlide.Data.Tests
             Assert.Equal(new[] { -11.0, -11, -1, -1 }, results.SchematizationLine.Points.Select(p => p.Z));
             Assert.Equal(0, results.NewSurfaceLine.Points.First().X);
             Assert.Equal(180, results.NewSurfaceLine.Points.Last().X);
+        }
+
+        [Fact]
+        public void SchematizationLineOfARiverAtLargeXExtendsEachLevelOnItsOwnSide()
+        {
+            FlowSlideProject project = Project();
+            project.SurfaceLine2 = TestProjects.Mirrored(TestProjects.Line());
+
+            new FlowSlideCalculations().RunCalculation(project);
+
+            Assert.Equal(new[] { 0.0, 110, 170, 180 }, project.ResultsSliq2D.SchematizationLine.Points.Select(p => p.X));
+            Assert.Equal(new[] { -1.0, -1, -11, -11 }, project.ResultsSliq2D.SchematizationLine.Points.Select(p => p.Z));
+        }
+
+        [Fact]
+        public void VariableSlopeRunsUpToTheSteepestTabulatedSlopeAndReportsItsEnd()
+        {
+            var model = new Sliq2DModel { Hoogte1 = 10, Beta = 0.8, VariableBeta = true, XMax = 4, YMax = 4, WaterLevel = 13 };
+            model.SoilProfile.Layers[0].Soil = TestProjects.Sand("Sand", 0.0003, 0.00015);
+            var progress = new List<double>();
+
+            new CalculationSliq2D { Progress = progress.Add }.Sliq_Calc(model);
+
+            Assert.Equal(1, progress.Last());
+        }
+
+        [Fact]
+        public void KinkedSlopePairsEachHeightWithItsOwnSegment()
+        {
+            // Upper segment 5 m high at 1:2 from (0, 15) to the knik (10, 10), lower segment 10 m
+            // high at 1:4 down to the toe (50, 0).
+            var model = new Sliq2DModel { Hoogte1 = 10, Beta = 0.25, Hoogte2 = 5, Alfa = 0.5 };
+
+            Assert.Equal(Math.Sqrt(10 * 10 + 5 * 5) + Math.Sqrt(40 * 40 + 10 * 10), model.Width, 9);
+            Assert.Equal(new[] { 15.0, 12.5, 10, 5, 0 }, new[] { 0.0, 5, 10, 30, 50 }.Select(x => Math.Round(model.GetYAtX(x), 9)));
+            Assert.Equal(new[] { 0.0, 5, 10, 30, 50 }, new[] { 15.0, 12.5, 10, 5, 0 }.Select(y => Math.Round(model.GetXAtY(y), 9)));
         }
 
         [Fact]

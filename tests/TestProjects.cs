@@ -1,3 +1,4 @@
+using System.Linq;
 using Quarovan.Geometry;
 using Quarovan.Geotechnics.Soils;
 using Quarovan.Geotechnics.SurfaceLines;
@@ -50,6 +51,17 @@ namespace Quarovan.FlowSlide.Data.Tests
             line.AddCharacteristicPoint(new GeometryPoint(170, 0, 1), CharacteristicPointType.DikeToeAtRiver);
             line.AddCharacteristicPoint(new GeometryPoint(180, 0, 5));
             return line;
+        }
+
+        /// <summary>The line mirrored about X 90, so the river lies at large X.</summary>
+        public static SurfaceLine2 Mirrored(SurfaceLine2 line)
+        {
+            var mirrored = new SurfaceLine2 { Name = line.Name };
+            foreach (CharacteristicPoint point in line.CharacteristicPoints.Reverse())
+            {
+                mirrored.AddCharacteristicPoint(new GeometryPoint(180 - point.X, 0, point.Z), point.CharacteristicPointType);
+            }
+            return mirrored;
         }
 
         public static Soil Sand(string name, double d50, double d15)

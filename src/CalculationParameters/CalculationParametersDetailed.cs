@@ -38,7 +38,7 @@ namespace Quarovan.FlowSlide.Data.CalculationParameters
         /// </summary>
         DistributionType distSlopeLowerPart = DistributionType.LogNormal;
         DistributionType distSlopeUpperSteepPart = DistributionType.LogNormal;
-        double probabilityOfFailureFlowSlide = 100;
+        double probabilityOfFailureFlowSlide = 1.0;
         double relativeHeightUpperPart = 0.43;
         double slopeLowerPart = 16.8;
         double slopeUpperSteepPart = 2.9;
@@ -67,7 +67,7 @@ namespace Quarovan.FlowSlide.Data.CalculationParameters
         }
 
         /// <summary>
-        /// The unit is a percentage, but the bounds are 0 to 1. The field default is 100.
+        /// A fraction from 0 to 1, shown as a percentage. The field default is 1, that is 100 %.
         /// </summary>
         [MinimumAttribute(0.0)]
         [MaximumAttribute(1.0)]

@@ -186,13 +186,11 @@ namespace Quarovan.FlowSlide.Data.Results
             return true;
         }
 
-        /// <summary>
-        /// AverageD50 and CriticalRetrogressionLength are not reset here, so after ClearOutput they
-        /// keep their last values.
-        /// </summary>
         private void InitializeOutputs()
         {
             ProbabilityOfFailure = 0.0;
+            AverageD50 = 0.0;
+            CriticalRetrogressionLength = 0.0;
             FictiveDepth = 0.0;
             FictiveSlope = 0.0;
             RepProbabilityOfFailure = 0.0;

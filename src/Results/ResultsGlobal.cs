@@ -300,10 +300,9 @@ namespace Quarovan.FlowSlide.Data.Results
             BeoordelingsNiveau = 0.0;
             SSignaleringPunt = 0.0;
             SVerwekingVloeiingsPunt = 0.0;
-            // Assigned to the field, not through EvaluationLine, so no change notification is
-            // raised for the line. The line is replaced with an empty point string rather than set
-            // to null, so readers always get an object.
-            evaluationLine = new GeometryPointString();
+            // The line is replaced with an empty point string rather than set to null, so readers
+            // always get an object.
+            EvaluationLine = new GeometryPointString();
         }
 
         #endregion
