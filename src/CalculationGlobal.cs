@@ -251,7 +251,7 @@ namespace Quarovan.FlowSlide.Data
             // Only surface line points between the channel toe (inclusive) and the start of the
             // revetment (exclusive) are tested. With fewer than two points, no segment exists and
             // the criterion counts as met.
-            var punten = ((GeometryPointString)SurfaceLine.Geometry).Points.Where(point => point.X < beginBewapening && point.X >= teenKanaal).ToList();
+            var punten = SurfaceLine.Geometry.Points.Where(point => point.X < beginBewapening && point.X >= teenKanaal).ToList();
 
             var lijn = new Line();
             var startPunt = new GeometryPoint(beginBewapening, 0, hToeOntgrondingsbelasting);

@@ -160,7 +160,7 @@ namespace Quarovan.FlowSlide.Data
                     {
                         // The key is raised only once for a run of non-sand layers, so cluster
                         // keys stay consecutive from 0.
-                        if (isSandSoilLayerWithinReach == false)
+                        if (!isSandSoilLayerWithinReach)
                         {
                             sandClusterCount++; // next sand layer
                             isSandSoilLayerWithinReach = true;

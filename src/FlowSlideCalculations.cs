@@ -308,7 +308,7 @@ namespace Quarovan.FlowSlide.Data
                 // as failed.
                 foreach (var sliqInfo in flowSlideProject.ResultsSliq2D.ResultPoints)
                 {
-                    if (sliqInfo.Instable == true)
+                    if (sliqInfo.Instable)
                     {
                         flowSlideProject.ResultsSliq2D.Succeeded = false;
                         break;

@@ -325,7 +325,7 @@ namespace Quarovan.FlowSlide.Data {
 
 		[System.Xml.Serialization.XmlIgnore]
 		[Browsable(false)]
-		public Soil TopSoil => ((Quarovan.Geotechnics.Soils.SoilLayer)SoilProfile.Layers[0]).Soil;
+		public Soil TopSoil => SoilProfile.Layers[0].Soil;
 
 		public Quarovan.Geotechnics.Soils.SoilProfile1D SoilProfile
 		{
@@ -676,10 +676,10 @@ namespace Quarovan.FlowSlide.Data {
 				// is taken, which assumes the layers are ordered top-down. Points below every
 				// bottom fall back to the last layer.
 				if (bottomLevel <= y) {
-					return ((Quarovan.Geotechnics.Soils.SoilLayer)SoilProfile.Layers[i]).Soil;
+					return SoilProfile.Layers[i].Soil;
 				}
 			}
-			return ((Quarovan.Geotechnics.Soils.SoilLayer)SoilProfile.Layers[SoilProfile.Layers.Count - 1]).Soil;
+			return SoilProfile.Layers[SoilProfile.Layers.Count - 1].Soil;
 		}
 	}
 }

@@ -939,7 +939,7 @@ namespace Quarovan.FlowSlide.Data
             GeometryPoint pDtPLLineSide = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DikeToeAtPolder);
             // The sign gives the side on which DikeToeAtPolder lies relative to DitchDikeSide, and
             // so which way the index walk runs.
-            int CrossingDirection = (int)Math.Sign(pDtPLLineSide.X - pDtPolderSide.X);
+            int CrossingDirection = Math.Sign(pDtPLLineSide.X - pDtPolderSide.X);
 
             GeometryPoint pLocWaterLevelInside = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DitchPolderSide);
             int indexWaterLevelInside = surfaceLine.Geometry.Points.IndexOf(pLocWaterLevelInside);
@@ -1041,7 +1041,7 @@ namespace Quarovan.FlowSlide.Data
             double slope;
             double level;
 
-            int direction = (int)Math.Sign(DikeToeAtPolderX - xStart);
+            int direction = Math.Sign(DikeToeAtPolderX - xStart);
 
             if (direction > 0)
             {
