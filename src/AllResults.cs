@@ -6,7 +6,6 @@ using Quarovan.Standard.Language;
 using Quarovan.Standard.Reflection;
 using Quarovan.Standard.Units;
 using Quarovan.Standard.Attributes;
-using Quarovan.Standard.XmlSerialization;
 
 namespace Quarovan.FlowSlide.Data
 {

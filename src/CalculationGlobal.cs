@@ -8,7 +8,6 @@ using Quarovan.Geotechnics.Soils;
 namespace Quarovan.FlowSlide.Data
 {
     using CalculationParameters;
-    using Geotechnics.Xsd;
     using Geotechnics.SurfaceLines;
 
     public class CalculationGlobal

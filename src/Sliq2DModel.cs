@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
-using Quarovan.Geotechnics.IO.Xml;
 using Quarovan.Geotechnics.Soils;
 using Quarovan.Mathematics;
 using Quarovan.Standard.Attributes;

@@ -512,19 +512,3 @@ namespace Quarovan.Geotechnics.ConePenetrationTest
         public double WaterPressure { get; set; }
     }
 }
-
-namespace Quarovan.Geotechnics.Xsd
-{
-    /// <summary>Placeholder: the namespace is imported, no type of it is used.</summary>
-    public static class NamespacePlaceholder
-    {
-    }
-}
-
-namespace Quarovan.Geotechnics.IO.Xml
-{
-    /// <summary>Placeholder: the namespace is imported, no type of it is used.</summary>
-    public static class NamespacePlaceholder
-    {
-    }
-}

@@ -368,11 +368,3 @@ namespace Quarovan.Standard.Extensions
         }
     }
 }
-
-namespace Quarovan.Standard.XmlSerialization
-{
-    /// <summary>Placeholder: the namespace is imported, no type of it is used.</summary>
-    public static class NamespacePlaceholder
-    {
-    }
-}
