@@ -51,11 +51,9 @@ namespace Quarovan.FlowSlide.Data
 
         public bool CalcCompliesWithBressing()
         {
-            bool calcCompliesWithBressing = false;
             FillTaludTables();
             CalcSlopeAverages(TaludSurfacePointList);
-            calcCompliesWithBressing = CalcCompliesWithoutFlatBanks();
-            return calcCompliesWithBressing;
+            return CalcCompliesWithoutFlatBanks();
         }
         private bool CalcCompliesWithCUR113_1C1()
         {
@@ -236,9 +234,6 @@ namespace Quarovan.FlowSlide.Data
             else
             table = taludRecFijnList;
             RequiredMinimalTaludList.Points.Clear();
-            GeometryPoint p = new GeometryPoint();
-            p.X = 0; 
-            p.Z = -0;
             RequiredMinimalTaludList.Points.Add(new GeometryPoint(0,0,0));
             int i = 0;
             double hCum = 0;

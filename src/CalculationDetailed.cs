@@ -70,9 +70,7 @@ namespace Quarovan.FlowSlide.Data
         }
         private double CalcToelaatbareFaalkans()
         {
-            double calcToelaatbareFaalkans = 0.0;
-            calcToelaatbareFaalkans = FaalkansZV * (1 / FaalKansDijk);
-            return calcToelaatbareFaalkans;
+            return FaalkansZV * (1 / FaalKansDijk);
         }
         private double DetermineCohesiveLayerFactor()
         {
@@ -147,9 +145,7 @@ namespace Quarovan.FlowSlide.Data
         }
         private double CalcZVSchadeWaterkeringen()
         {
-            double calcZVSchadeWaterkeringen = 0.0;
-            calcZVSchadeWaterkeringen = PZV * SchadeProfiel;            
-            return calcZVSchadeWaterkeringen;
+            return PZV * SchadeProfiel;
         }
 
 		private static double NormalDistribution(double argm)

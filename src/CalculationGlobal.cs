@@ -611,8 +611,7 @@ namespace Quarovan.FlowSlide.Data
             double T3a = 0.01 * H;
             double T3 = Math.Pow(T3a, 0.326);
             double T4 = 1.0 - 1.55 * (Lambda - 0.01);
-            double result = Math.Pow(T0 * T1 * T2 * T3 * T4, 1.45);
-            return result;
+            return Math.Pow(T0 * T1 * T2 * T3 * T4, 1.45);
         }
 
         private double DetermineM(double G0Overp, double M, double N, double H, double Lambda)
@@ -623,8 +622,7 @@ namespace Quarovan.FlowSlide.Data
             double T3a = 0.01 * H;
             double T3 = Math.Pow(T3a, 0.15);
             double T4 = 1.0 - 2.21 * (Lambda - 0.01);
-            double result = 1.45 * T0 * T1 * T2 * T3 * T4;
-            return result;
+            return 1.45 * T0 * T1 * T2 * T3 * T4;
         }
 
 

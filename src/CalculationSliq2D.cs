@@ -4,7 +4,6 @@ using Quarovan.Standard.Calculate;
 using Quarovan.Geotechnics.Soils;
 using System;
 using System.Collections.Generic;
-using System.IO;
 
 namespace Quarovan.FlowSlide.Data
 {
@@ -105,8 +104,6 @@ namespace Quarovan.FlowSlide.Data
 			}
 			UpdatePoints();
 			model.Beta = beta;
-
-			FileInfo fileInfo = new FileInfo(model.GetType().Assembly.Location);
 		}
 
 		public void InitRek()

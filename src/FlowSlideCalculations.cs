@@ -674,7 +674,6 @@ namespace Quarovan.FlowSlide.Data
         public void DetermineD15AndD50ForSandAvgOver5M(FlowSlideProject flowSlideProject, ref double d15, ref double d50)
         {
             double waterlevel = flowSlideProject.FlowSlideCalculationParameters.CalculationParametersGeneral.Waterlevel;
-            LocsurfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.EindeVoorland);
             GeometryPoint edgePoint = LocsurfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.KruinBinnenwaarts);
             GeometryPoint bedOfRiverPoint = LocsurfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.VoetBuitenwaarts);
 
@@ -771,7 +770,7 @@ namespace Quarovan.FlowSlide.Data
                 calculationParameters.UnitWeightOfWater = parametersGeneral.WaterUnitWeight;
                 calculationParameters.WaterLevel = waterlevel;
                 calculationParameters.DistanceInfluenceZone = parametersGeneral.DistanceInfluenceZone;
-                calculationParameters.FictiveChannelDepth = SurfaceConversion.DetermineFictiveChannelDepth(calculationParameters.SurfaceLine, waterlevel); ;
+                calculationParameters.FictiveChannelDepth = SurfaceConversion.DetermineFictiveChannelDepth(calculationParameters.SurfaceLine, waterlevel);
                 calculationParameters.CotanSlopeTalud = CotanSlopeTalud;
                 calculationParameters.CotanSlopeTaludMin5m = CotanSlopeTaludMin5m;
                 double averagedD15Over5M = 0.0;
@@ -863,7 +862,6 @@ namespace Quarovan.FlowSlide.Data
                 // and the crest and the bed level.
                 double averageD50 = SurfaceConversion.DetermineAverageD50ForSandAndGravel(LocsoilProfile, Math.Min(waterlevel, edgePoint.Z), bedOfRiverPoint.Z);
 
-                surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.VoorlandPunt);
                 lineExtensionPoint = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.EindeVoorland);
 
                 var calculationParameters = new CalculationDetailed { Project = flowSlideProject };

@@ -533,15 +533,13 @@ namespace Quarovan.FlowSlide.Data {
 		public double GetYAtTalud(double xTalud, double yTalud)
 		{
 			var x = this.GetXAtXRas(xTalud);
-			var num = this.GetYAtX(x);
-			return num - yTalud;
+			return this.GetYAtX(x) - yTalud;
 		}
 
 		public double GetYBottom(int index)
 		{
 			// index is ignored; every column uses the full height.
-			var num = this.Height;
-			return num;
+			return this.Height;
 		}
 
 		#endregion
