@@ -1001,7 +1001,6 @@ namespace Quarovan.FlowSlide.Data
                 return;
             }
 
-            const double alfaWall = Math.PI / 2;
             BreachSoilLayer breachSoilLayer = sandClusters[0][0];
             double p       = breachSoilLayer.Soil.Porosity;
             double phi     = Math.PI / 180 * calculationParameters.FrictionAngle;
@@ -1014,7 +1013,7 @@ namespace Quarovan.FlowSlide.Data
 
             // Wall velocity of a vertical wall for the first layer of the first cluster, with the
             // hydraulic gradient and dilation as in the jet loop.
-            vwal0 = -((dhdx + (1 - p) * (deltaRo * (Math.Sin(phi - alfaWall) / Math.Sin(phi)))) / delt);
+            vwal0 = -((dhdx + (1 - p) * (deltaRo * (Math.Sin(phi - ALFA_WALL) / Math.Sin(phi)))) / delt);
         }
     }
 }
