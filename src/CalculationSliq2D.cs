@@ -59,12 +59,12 @@ namespace Quarovan.FlowSlide.Data
 		public void Standardproperties()
 		{
 			// smaxGa is 6 sin(phi) / (3 - sin(phi)); for a friction angle of 30 degrees this gives
-			// 6*0.5/2.5 = 1.2. ParS2 must stay below smaxGa, otherwise the denominators in num and
-			// parB change sign or reach zero.
+			// 6*0.5/2.5 = 1.2. ParS2 must stay below smaxGa, otherwise the denominators in
+			// sharedTerm and parB change sign or reach zero.
 			smaxGa = 6d * Math.Sin(GeneralMathRoutines.DegreeToRadian(soil.FrictionAngle)) / (3d - Math.Sin(GeneralMathRoutines.DegreeToRadian(soil.FrictionAngle)));
-			double num = soil.ParM / (Math.Pow(soil.ParS2, soil.ParR) * (soil.ParR - soil.ParM + soil.ParS2 / (smaxGa - soil.ParS2)));
-			parA = 1d / Math.Pow(soil.ParS2, soil.ParM) + num;
-			parB = num * (smaxGa - soil.ParS2);
+			double sharedTerm = soil.ParM / (Math.Pow(soil.ParS2, soil.ParR) * (soil.ParR - soil.ParM + soil.ParS2 / (smaxGa - soil.ParS2)));
+			parA = 1d / Math.Pow(soil.ParS2, soil.ParM) + sharedTerm;
+			parB = sharedTerm * (smaxGa - soil.ParS2);
 		}
 
 		/// <summary>
@@ -85,7 +85,7 @@ namespace Quarovan.FlowSlide.Data
 			double beta = model.Beta;
 			// Number of tabulated slopes not steeper than beta, used as the total run count for
 			// progress reporting.
-			int num = GetRuns(beta);
+			int runs = GetRuns(beta);
 			if (model.VariableBeta)
 			{
 				// Steps through the tabulated slopes from the gentlest up to beta. Points found
@@ -95,7 +95,7 @@ namespace Quarovan.FlowSlide.Data
 				{
 					log.Add("hel=" + i);
 					model.Beta = Helling(i);
-					CalcAlfa(i, num);
+					CalcAlfa(i, runs);
 				}
 			}
 			else
@@ -211,8 +211,8 @@ namespace Quarovan.FlowSlide.Data
 		/// </summary>
 		public void AlfMacht(double hoogte, double malf)
 		{
-			double num = 0.0d;
-			double num2 = 0.0d;
+			double slopeLength = 0.0d;
+			double angle = 0.0d;
 			p1 = Math.Pow(malf, -2.0d);
 			p2 = Math.Pow(malf, -0.45d);
 			p3 = Math.Pow(malf, -0.53d);
@@ -221,7 +221,7 @@ namespace Quarovan.FlowSlide.Data
 			p6 = Math.Pow(malf, -0.32d);
 			p7 = Math.Pow(malf, -0.38d);
 			hoogalf = malf * hoogte;
-			num2 = Math.Atan(malf);
+			angle = Math.Atan(malf);
 			h0 = malf / Math.Sqrt(1.0d + malf * malf);
 			h1 = 0.9d * hoogte * p5;
 			h2 = 1.0d / (-1.4d * p2);
@@ -232,9 +232,9 @@ namespace Quarovan.FlowSlide.Data
 			h9 = 1.0d / (-1.25d * p7);
 			h10 = 0.285d * hoogte * p1;
 			h11 = 1.0d / (1.88d * p2);
-			num = hoogte / Math.Sin(num2);
-			h12 = 0.25d * num;
-			h13 = 0.5d * num;
+			slopeLength = hoogte / Math.Sin(angle);
+			h12 = 0.25d * slopeLength;
+			h13 = 0.5d * slopeLength;
 		}
 
 		/// <summary>
@@ -244,68 +244,68 @@ namespace Quarovan.FlowSlide.Data
 		/// </summary>
 		public void Calc_Knik(double tgalf, double hoogte, double xras, double yras, double l1, double l2, double l3, double l4, double lx, ref double alfafit, ref double Ko)
 		{
-			double num = 0.0d;
-			double num2 = 0.0d;
-			double num3 = 0.0d;
-			double num4 = 0.0d;
-			double num5 = 0.0d;
-			double num6 = 0.0d;
-			double num7 = 0.0d;
+			double koUpper = 0.0d;
+			double koLower = 0.0d;
+			double alfafitUpper = 0.0d;
+			double alfafitLower = 0.0d;
+			double blendLength = 0.0d;
+			double upperShare = 0.0d;
+			double lowerWeight = 0.0d;
 			AlfMacht(hoogte, model.Alfa);
-			Ko_fit((xras * l3) / lx, yras, hoogte, model.Alfa, ref num);
-			Alpha_Fit((xras * l3) / lx, yras, hoogte, model.Alfa, ref num3);
+			Ko_fit((xras * l3) / lx, yras, hoogte, model.Alfa, ref koUpper);
+			Alpha_Fit((xras * l3) / lx, yras, hoogte, model.Alfa, ref alfafitUpper);
 			AlfMacht(hoogte, tgalf);
-			Ko_fit((xras * l4) / lx, yras, hoogte, tgalf, ref num2);
-			Alpha_Fit((xras * l4) / lx, yras, hoogte, tgalf, ref num4);
+			Ko_fit((xras * l4) / lx, yras, hoogte, tgalf, ref koLower);
+			Alpha_Fit((xras * l4) / lx, yras, hoogte, tgalf, ref alfafitLower);
 			// Left of l1 the weight moves from the first fit towards an even mix, reaching 50/50
 			// at xras = l1; past l1 the second fit's weight grows by (xras - l1)/(2 l2).
 			if (xras < l1)
 			{
-				num5 = 2.0d * l1;
-				num6 = num5 - xras;
-				alfafit = (num6 * num3) / num5 + (xras * num4) / num5;
-				Ko = (num6 * num) / num5 + (xras * num2) / num5;
+				blendLength = 2.0d * l1;
+				upperShare = blendLength - xras;
+				alfafit = (upperShare * alfafitUpper) / blendLength + (xras * alfafitLower) / blendLength;
+				Ko = (upperShare * koUpper) / blendLength + (xras * koLower) / blendLength;
 				return;
 			}
-			num5 = 2.0d * l2;
-			num6 = (l1 + l2) - xras;
-			num7 = 0.5d + (xras - l1) / num5;
-			alfafit = (num6 * num3) / num5 + num7 * num4;
-			Ko = (num6 * num) / num5 + num7 * num2;
+			blendLength = 2.0d * l2;
+			upperShare = (l1 + l2) - xras;
+			lowerWeight = 0.5d + (xras - l1) / blendLength;
+			alfafit = (upperShare * alfafitUpper) / blendLength + lowerWeight * alfafitLower;
+			Ko = (upperShare * koUpper) / blendLength + lowerWeight * koLower;
 		}
 
 		public void Alpha_Fit(double xras, double yras, double hoogte, double tgalf, ref double alfafit)
 		{
-			double num = 0.0d;
-			double num2 = 0.0d;
-			double num3 = 0.0d;
-			double num4 = 0.0d;
-			double num5 = 0.0d;
+			double depth = 0.0d;
+			double xOffset = 0.0d;
+			double ratio = 0.0d;
+			double radius = 0.0d;
+			double centreOffset = 0.0d;
 			// Horizontal offset from a point at half height along the slope; h0 is the sine of the
 			// slope angle.
-			num2 = xras - hoogte / (2.0d * h0);
+			xOffset = xras - hoogte / (2.0d * h0);
 			// At the surface (yras = 0) the full slope tangent is returned; deeper points get a
 			// reduced value that reaches 0 at 1.825 times the height.
 			if (yras != 0.0d)
 			{
-				if (num2 != 0.0d)
+				if (xOffset != 0.0d)
 				{
-					num4 = Math.Sqrt(num2 * num2 + (yras - num5) * (yras - num5));
-					num = num4 + num5;
-					// Only the second pair of assignments affects num; the first pair is
+					radius = Math.Sqrt(xOffset * xOffset + (yras - centreOffset) * (yras - centreOffset));
+					depth = radius + centreOffset;
+					// Only the second pair of assignments affects depth; the first pair is
 					// overwritten.
-					num5 = (h13 * h13 - (num2 * num2 + yras * yras)) / (2.0d * yras);
-					num4 = Math.Sqrt(num2 * num2 + (yras + num5) * (yras + num5));
-					num = num4 - num5;
+					centreOffset = (h13 * h13 - (xOffset * xOffset + yras * yras)) / (2.0d * yras);
+					radius = Math.Sqrt(xOffset * xOffset + (yras + centreOffset) * (yras + centreOffset));
+					depth = radius - centreOffset;
 				}
 				else
 				{
-					num = yras;
+					depth = yras;
 				}
-				if (num < 1.825d * hoogte)
+				if (depth < 1.825d * hoogte)
 				{
-					num3 = (num * tgalf) / (1.825d * hoogte);
-					alfafit = tgalf * (1.0d - Math.Sqrt(num3));
+					ratio = (depth * tgalf) / (1.825d * hoogte);
+					alfafit = tgalf * (1.0d - Math.Sqrt(ratio));
 					if (alfafit < 0.0d)
 					{
 						alfafit = 0.0d;
@@ -325,132 +325,132 @@ namespace Quarovan.FlowSlide.Data
 		}
 
 		/// <summary>
-		/// Finds Ko by bisection on the height num2 until the two power-law estimates num10 and
-		/// num11 agree within 0.01. The step size num8 halves on every outer pass.
+		/// Finds Ko by bisection on trialHeight until the two power-law estimates koFromHeight and
+		/// koFromWidth agree within 0.01. The step halves on every outer pass.
 		/// </summary>
 		public void Ko_fit(double xras, double yras, double hoogte, double tgalf, ref double Ko)
 		{
-			double num = 0.0d;
-			double num2 = 0.0d;
-			double num3 = 0.0d;
-			double num6 = 0.0d;
-			double num7 = 0.0d;
-			double num8 = 0.0d;
-			double num9 = 0.0d;
-			double num10 = 0.0d;
-			double num11 = 0.0d;
-			int num12 = 0;
-			bool flag = false;
-			bool flag2 = false;
+			double trialWidth = 0.0d;
+			double trialHeight = 0.0d;
+			double centreY = 0.0d;
+			double radius = 0.0d;
+			double pointDistance = 0.0d;
+			double step = 0.0d;
+			double xDistance = 0.0d;
+			double koFromHeight = 0.0d;
+			double koFromWidth = 0.0d;
+			int passes = 0;
+			bool done = false;
+			bool pointOutsideCircle = false;
 
-			num = 0.285d * p1 * hoogte * Math.Pow(0.7d, 1.88d * p2);
-			num2 = 11.14d * hoogte * p3 * Math.Pow(0.7d, 4.25d * p4);
-			num3 = -hoogalf * num / num2 + 0.5d * num2 - num * num / (2.0d * num2);
-			num6 = Math.Sqrt(hoogalf * hoogalf + (num2 - num3) * (num2 - num3));
-			num7 = Math.Sqrt((xras + hoogalf) * (xras + hoogalf) + (yras - num3) * (yras - num3));
-			// flag2 picks which set of fitted coefficients applies, depending on which of the two
-			// distances is larger.
-			if (num6 < num7)
+			trialWidth = 0.285d * p1 * hoogte * Math.Pow(0.7d, 1.88d * p2);
+			trialHeight = 11.14d * hoogte * p3 * Math.Pow(0.7d, 4.25d * p4);
+			centreY = -hoogalf * trialWidth / trialHeight + 0.5d * trialHeight - trialWidth * trialWidth / (2.0d * trialHeight);
+			radius = Math.Sqrt(hoogalf * hoogalf + (trialHeight - centreY) * (trialHeight - centreY));
+			pointDistance = Math.Sqrt((xras + hoogalf) * (xras + hoogalf) + (yras - centreY) * (yras - centreY));
+			// pointOutsideCircle picks which set of fitted coefficients applies, depending on which of
+			// the two distances is larger.
+			if (radius < pointDistance)
 			{
-				flag2 = true;
+				pointOutsideCircle = true;
 			}
 			else
 			{
-				flag2 = false;
+				pointOutsideCircle = false;
 			}
-			if (flag2)
+			if (pointOutsideCircle)
 			{
-				num9 = hoogte / Math.Sin(Math.Atan(tgalf)) - xras;
+				xDistance = hoogte / Math.Sin(Math.Atan(tgalf)) - xras;
 			}
 			else
 			{
-				num9 = xras;
+				xDistance = xras;
 			}
 			// Divides by yras, so yras must be nonzero; the calculation grid always starts at j =
 			// 1, so yras is positive there.
-			num8 = ((((num9 * num9 + 2.0d * hoogalf * num9) + yras * yras) / yras) - yras) * 0.5d;
-			num2 = yras + num8;
-			h5 = num9 * hoogalf;
-			h6 = num9 * num9;
-			flag = false;
-			num12 = 0;
+			step = ((((xDistance * xDistance + 2.0d * hoogalf * xDistance) + yras * yras) / yras) - yras) * 0.5d;
+			trialHeight = yras + step;
+			h5 = xDistance * hoogalf;
+			h6 = xDistance * xDistance;
+			done = false;
+			passes = 0;
 			do
 			{
-				num8 = 0.5d * num8;
-				// Moves num2 halfway towards yras until 2*num6 >= num2, keeping the square root on
-				// the next line meaningful.
+				step = 0.5d * step;
+				// Moves trialHeight halfway towards yras until 2*radius >= trialHeight, keeping the
+				// square root on the next line meaningful.
 				do
 				{
-					if (flag2)
+					if (pointOutsideCircle)
 					{
-						num10 = Math.Pow(num2 / h1, h2);
+						koFromHeight = Math.Pow(trialHeight / h1, h2);
 					}
 					else
 					{
-						num10 = Math.Pow(num2 / h3, h4);
+						koFromHeight = Math.Pow(trialHeight / h3, h4);
 					}
-					num3 = (h5 / (yras - num2) + (num2 + yras) * 0.5d) + h6 / (2.0d * (yras - num2));
-					num6 = Math.Sqrt(h7 + (num2 - num3) * (num2 - num3));
-					if (2.0d * num6 < num2)
+					centreY = (h5 / (yras - trialHeight) + (trialHeight + yras) * 0.5d) + h6 / (2.0d * (yras - trialHeight));
+					radius = Math.Sqrt(h7 + (trialHeight - centreY) * (trialHeight - centreY));
+					if (2.0d * radius < trialHeight)
 					{
-						num2 -= (num2 - yras) * 0.5d;
+						trialHeight -= (trialHeight - yras) * 0.5d;
 					}
-				} while (!(2.0d * num6 >= num2));
-				num = Math.Sqrt(Math.Abs(num6 * num6 - num3 * num3)) - hoogalf;
-				if (flag2)
+				} while (!(2.0d * radius >= trialHeight));
+				trialWidth = Math.Sqrt(Math.Abs(radius * radius - centreY * centreY)) - hoogalf;
+				if (pointOutsideCircle)
 				{
-					num11 = Math.Pow(num / h8, h9);
+					koFromWidth = Math.Pow(trialWidth / h8, h9);
 				}
 				else
 				{
-					num11 = Math.Pow(num / h10, h11);
+					koFromWidth = Math.Pow(trialWidth / h10, h11);
 				}
-				// Clamps both estimates to 0.7 and stops when both fall below it on the flag2
-				// branch.
-				if (flag2 && num11 < 0.7d && num10 < 0.7d)
+				// Clamps both estimates to 0.7 and stops when both fall below it on the
+				// pointOutsideCircle branch.
+				if (pointOutsideCircle && koFromWidth < 0.7d && koFromHeight < 0.7d)
 				{
-					num11 = 0.7d;
-					num10 = 0.7d;
-					flag = true;
+					koFromWidth = 0.7d;
+					koFromHeight = 0.7d;
+					done = true;
 				}
 				else
 				{
-					num12++;
-					if (num11 > num10 + 0.01d)
+					passes++;
+					if (koFromWidth > koFromHeight + 0.01d)
 					{
-						if (flag2)
+						if (pointOutsideCircle)
 						{
-							num2 -= num8;
+							trialHeight -= step;
 						}
 						else
 						{
-							num2 += num8;
+							trialHeight += step;
 						}
 					}
-					else if (num11 < num10 - 0.01d)
+					else if (koFromWidth < koFromHeight - 0.01d)
 					{
-						if (flag2)
+						if (pointOutsideCircle)
 						{
-							num2 += num8;
+							trialHeight += step;
 						}
 						else
 						{
-							num2 -= num8;
+							trialHeight -= step;
 						}
 					}
 					else
 					{
-						flag = true;
+						done = true;
 					}
 				}
 				// Caps the search at 10000 passes; the last estimate is then used even if it did
 				// not converge.
-				if (num12 >= 10000)
+				if (passes >= 10000)
 				{
-					flag = true;
+					done = true;
 				}
-			} while (!flag);
-			Ko = (num10 + num11) * 0.5d;
+			} while (!done);
+			Ko = (koFromHeight + koFromWidth) * 0.5d;
 		}
 
 		/// <summary>
@@ -459,34 +459,34 @@ namespace Quarovan.FlowSlide.Data
 		/// </summary>
 		public void Spann(double yras, double alfafit, double Ko, ref double normSY, ref double normSX, ref double txy, ref double normSgem, ref double isospan, ref double devspan, ref double txyrel, ref double psi)
 		{
-			double num = 0.0d;
-			double num2 = 0.0d;
-			double num3 = 0.0d;
-			double num4 = 0.0d;
-			double num5 = 0.0d;
-			num = Math.Atan(alfafit);
-			normSY = soil.GetGamma(model.GammaWater) * yras * Math.Cos(num);
+			double angle = 0.0d;
+			double stressSum = 0.0d;
+			double stressDifference = 0.0d;
+			double halfDifference = 0.0d;
+			double halfDifferenceSquared = 0.0d;
+			angle = Math.Atan(alfafit);
+			normSY = soil.GetGamma(model.GammaWater) * yras * Math.Cos(angle);
 			normSX = Ko * normSY;
-			num2 = normSY + normSX;
-			num3 = normSY - normSX;
-			num4 = num3 * 0.5d;
-			num5 = num4 * num4;
-			txy = soil.GetGamma(model.GammaWater) * yras * Math.Sin(num);
-			normSgem = 0.5d * num2;
+			stressSum = normSY + normSX;
+			stressDifference = normSY - normSX;
+			halfDifference = stressDifference * 0.5d;
+			halfDifferenceSquared = halfDifference * halfDifference;
+			txy = soil.GetGamma(model.GammaWater) * yras * Math.Sin(angle);
+			normSgem = 0.5d * stressSum;
 			// Isotropic stress with the nuster factor, used by Stabi2 as the reference stress
 			// level.
-			isospan = ((1.0d + nuster) / 3.0d) * num2;
-			devspan = Math.Sqrt(num5 + txy * txy);
+			isospan = ((1.0d + nuster) / 3.0d) * stressSum;
+			devspan = Math.Sqrt(halfDifferenceSquared + txy * txy);
 			txyrel = (2.0d * devspan) / isospan;
 			if (normSX < normSY)
 			{
-				psi = Math.Atan((2.0d * txy) / num3);
+				psi = Math.Atan((2.0d * txy) / stressDifference);
 				return;
 			}
 			// When normSX is at least normSY the angle is shifted by pi to give the other
 			// principal direction. An equal pair divides by zero, which Math.Atan turns into plus
 			// or minus pi/2.
-			psi = 3.14159265358979d + Math.Atan((2.0d * txy) / num3);
+			psi = 3.14159265358979d + Math.Atan((2.0d * txy) / stressDifference);
 		}
 
 		/// <summary>
@@ -498,18 +498,18 @@ namespace Quarovan.FlowSlide.Data
 		{
 			double evoldm = 50d;
 			double evol = soil.Ks0 * Math.Pow(isospan / evoldm, soil.ParU);
-			double num = smax - txyrel;
-			double num2 = Math.Pow(isospan / evoldm, soil.ParV);
-			double num3 = Math.Pow(txyrel, soil.ParM - 1.0d);
-			double num4 = Math.Pow(txyrel, soil.ParR - 1.0d);
-			double num5 = Math.Pow(txyrel, soil.ParR);
-			double num6 = txyrel / smaxGa;
-			double num7 = num6 * num6;
-			double num8 = 1d - num7;
-			double num9 = num8 * num8;
+			double smaxMargin = smax - txyrel;
+			double stressLevelFactor = Math.Pow(isospan / evoldm, soil.ParV);
+			double txyrelPowMMinus1 = Math.Pow(txyrel, soil.ParM - 1.0d);
+			double txyrelPowRMinus1 = Math.Pow(txyrel, soil.ParR - 1.0d);
+			double txyrelPowR = Math.Pow(txyrel, soil.ParR);
+			double mobilisation = txyrel / smaxGa;
+			double mobilisationSquared = mobilisation * mobilisation;
+			double unmobilised = 1d - mobilisationSquared;
+			double unmobilisedSquared = unmobilised * unmobilised;
 			log.Add("gee=" + soil.Gee.ToString("F5"));
-			double b = soil.Evoldm * num2 * (parA * soil.ParM * num3 - parB * ((soil.ParR * num4) / num + num5 / (num * num)));
-			double a = 1d / soil.Gee * ((1d + num7) / num9) * num2;
+			double b = soil.Evoldm * stressLevelFactor * (parA * soil.ParM * txyrelPowMMinus1 - parB * ((soil.ParR * txyrelPowRMinus1) / smaxMargin + txyrelPowR / (smaxMargin * smaxMargin)));
+			double a = 1d / soil.Gee * ((1d + mobilisationSquared) / unmobilisedSquared) * stressLevelFactor;
 			double hulp1 = normSY - normSX;
 			double hulp2 = normSX + normSY;
 			double hulp3 = Math.Sqrt(0.25 * hulp1 * hulp1 + txy * txy);
@@ -549,8 +549,8 @@ namespace Quarovan.FlowSlide.Data
 			log.Add("hulp4=" + hulp1.ToString("F5"));
 			log.Add("hulp5=" + hulp2.ToString("F5"));
 			log.Add("hulp6=" + hulp4.ToString("F5"));
-			log.Add("hulp7=" + num6.ToString("F5"));
-			log.Add("hulp8=" + num8.ToString("F5"));
+			log.Add("hulp7=" + mobilisation.ToString("F5"));
+			log.Add("hulp8=" + unmobilised.ToString("F5"));
 			log.Add("hulp9=" + hulp5.ToString("F5"));
 			log.Add("hulp10=" + hulp6.ToString("F5"));
 			double Kee = 3.0 * (1.0 - 2.0 * nu) * evol;
@@ -572,8 +572,8 @@ namespace Quarovan.FlowSlide.Data
 			decimal a53 = K33 + c7p;
 			decimal a54 = K32b + c8p;
 			decimal a55 = K31 + c9p;
-			decimal num10 = (a43 - (a53 / a55) * a45) / ((a54 / a55) * a45 - a44) * (a34 - (a54 / a55) * a35) + a33 - (a53 / a55) * a35;
-			lambda = System.Convert.ToDouble(num10);
+			decimal determinant = (a43 - (a53 / a55) * a45) / ((a54 / a55) * a45 - a44) * (a34 - (a54 / a55) * a35) + a33 - (a53 / a55) * a35;
+			lambda = System.Convert.ToDouble(determinant);
 			// A zero result is kept as zero instead of being inverted, so such points count as
 			// stable.
 			if (lambda != 0.0d)
@@ -589,28 +589,28 @@ namespace Quarovan.FlowSlide.Data
 
 		private int GetRuns(double beta)
 		{
-			int num = 1;
-			while ((num <= maxhel) && (Helling(num) <= beta))
+			int runs = 1;
+			while ((runs <= maxhel) && (Helling(runs) <= beta))
 			{
-				num++;
+				runs++;
 			}
-			num--;
-			return num;
+			runs--;
+			return runs;
 		}
 
 		private void CalcAlfa(int run, int runs)
 		{
 			model.ComputeImaginarySlope();
-			double num = model.CorrectedBeta;
+			double tgalf = model.CorrectedBeta;
 			if (!model.Knik)
 			{
-				AlfMacht(model.CorrectedHeight, num);
+				AlfMacht(model.CorrectedHeight, tgalf);
 			}
 
 			// Spacing dx = width/(xmax+1) keeps the last column inside the width. With ymax = 20
 			// the vertical spacing is height/10, so rows reach twice the corrected height.
-			double num2 = model.CorrectedWidth / (xmax + 1);
-			double num3 = model.CorrectedHeight / (ymax / 2d);
+			double dx = model.CorrectedWidth / (xmax + 1);
+			double dy = model.CorrectedHeight / (ymax / 2d);
 
 			double xRas = 0d;
 			int i;
@@ -618,35 +618,35 @@ namespace Quarovan.FlowSlide.Data
 			{
 				// For a kinked slope nothing is computed when the corrected slope is gentler than
 				// Alfa.
-				if (num >= model.Alfa)
+				if (tgalf >= model.Alfa)
 				{
 					for (i = 1; i <= xmax; i++)
 					{
-						xRas += num2;
-						double num5 = 0.0d;
+						xRas += dx;
+						double yRas = 0.0d;
 
 						for (int j = 1; j <= ymax; j++)
 						{
-							num5 += num3;
+							yRas += dy;
 							SliqInfo sliqInfo = model.SliqInfo[i, j];
 
 							sliqInfo.XIndex = i;
 							sliqInfo.YIndex = j;
 							sliqInfo.XRas = xRas;
-							sliqInfo.YRas = num5;
+							sliqInfo.YRas = yRas;
 
 							soil = model.GetSoil(sliqInfo);
 							Standardproperties();
 
 							if (!sliqInfo.Instable)
 							{
-								CalcXY(num, xRas, num5, smaxGa, sliqInfo);
+								CalcXY(tgalf, xRas, yRas, smaxGa, sliqInfo);
 							}
 
 							// Progress fraction in this run. For example i = 2, j = 1 with xmax =
 							// 25 and ymax = 20 gives 21/500.
-							double num7 = Convert.ToDouble((i - 1) * ymax + j) / Convert.ToDouble(xmax * ymax);
-							DoProgress((run - 1 + num7) / runs);
+							double fraction = Convert.ToDouble((i - 1) * ymax + j) / Convert.ToDouble(xmax * ymax);
+							DoProgress((run - 1 + fraction) / runs);
 						}
 					}
 				}
@@ -655,11 +655,11 @@ namespace Quarovan.FlowSlide.Data
 			{
 				for (i = 1; i <= xmax; i++)
 				{
-					xRas = xRas + num2;
+					xRas = xRas + dx;
 					double yRas = 0.0d;
 					for (int j = 1; j <= ymax; j++)
 					{
-						yRas = yRas + num3;
+						yRas = yRas + dy;
 
 						SliqInfo sliqInfo = model.SliqInfo[i, j];
 
@@ -673,11 +673,11 @@ namespace Quarovan.FlowSlide.Data
 
 						if (!sliqInfo.Instable)
 						{
-							CalcXY(num, xRas, yRas, smaxGa, sliqInfo);
+							CalcXY(tgalf, xRas, yRas, smaxGa, sliqInfo);
 						}
 
-						double num7 = Convert.ToDouble((i - 1) * ymax + j) / Convert.ToDouble(xmax * ymax);
-						DoProgress((run - 1 + num7) / runs);
+						double fraction = Convert.ToDouble((i - 1) * ymax + j) / Convert.ToDouble(xmax * ymax);
+						DoProgress((run - 1 + fraction) / runs);
 					}
 				}
 			}
@@ -689,46 +689,46 @@ namespace Quarovan.FlowSlide.Data
 
 		private void CalcXY(double tgalf, double xras, double yras, double smax, SliqInfo sliqInfo)
 		{
-			double num = 0.0d;
-			double num2 = 0.0d;
-			double num3 = 0.0d;
+			double normSY = 0.0d;
+			double ko = 0.0d;
+			double alfafit = 0.0d;
 			double txy = 0.0d;
-			double num5 = 0.0d;
-			double num6 = 0.0d;
-			double num7 = 0.0d;
+			double normSX = 0.0d;
+			double normSgem = 0.0d;
+			double devspan = 0.0d;
 			double isospan = 0.0d;
 			double txyrel = 0.0d;
 			double psi = 0.0d;
 			double lambda = 0.0d;
-			double num9 = model.CorrectedHeight;
-			double num10 = model.CorrectedWidth;
+			double correctedHeight = model.CorrectedHeight;
+			double correctedWidth = model.CorrectedWidth;
 			if (model.Knik)
 			{
 				double lx = model.Hoogte2 / Math.Sin(Math.Atan(model.Alfa));
 				double ly = model.Hoogte1 / Math.Sin(Math.Atan(model.Beta));
-				double l3 = num9 / Math.Sin(Math.Atan(model.Alfa));
-				double l4 = num9 / Math.Sin(Math.Atan(model.Beta));
-				Calc_Knik(model.Beta, num9, xras, yras, lx, ly, l3, l4, num10, ref num3, ref num2);
+				double l3 = correctedHeight / Math.Sin(Math.Atan(model.Alfa));
+				double l4 = correctedHeight / Math.Sin(Math.Atan(model.Beta));
+				Calc_Knik(model.Beta, correctedHeight, xras, yras, lx, ly, l3, l4, correctedWidth, ref alfafit, ref ko);
 			}
 			else
 			{
-				Ko_fit(xras, yras, num9, tgalf, ref num2);
-				log.Add("Ko=" + num2.ToString("F5"));
-				Alpha_Fit(xras, yras, num9, tgalf, ref num3);
-				log.Add("alfafit=" + num3.ToString("F5"));
+				Ko_fit(xras, yras, correctedHeight, tgalf, ref ko);
+				log.Add("Ko=" + ko.ToString("F5"));
+				Alpha_Fit(xras, yras, correctedHeight, tgalf, ref alfafit);
+				log.Add("alfafit=" + alfafit.ToString("F5"));
 			}
 
-			Spann(yras, num3, num2, ref num, ref num5, ref txy, ref num6, ref isospan, ref num7, ref txyrel, ref psi);
-			log.Add("normSY=" + num.ToString("F5"));
-			log.Add("normSX=" + num5.ToString("F5"));
+			Spann(yras, alfafit, ko, ref normSY, ref normSX, ref txy, ref normSgem, ref isospan, ref devspan, ref txyrel, ref psi);
+			log.Add("normSY=" + normSY.ToString("F5"));
+			log.Add("normSX=" + normSX.ToString("F5"));
 			log.Add("txy=" + txy.ToString("F5"));
-			log.Add("normSgem=" + num6.ToString("F5"));
+			log.Add("normSgem=" + normSgem.ToString("F5"));
 			log.Add("isospan=" + isospan.ToString("F5"));
-			log.Add("devspan=" + num7.ToString("F5"));
+			log.Add("devspan=" + devspan.ToString("F5"));
 			log.Add("txyrel=" + txyrel.ToString("F5"));
 			log.Add("psi=" + psi.ToString("F5"));
 			string debugInfo = "";
-			Stabi2(log, num, num5, txy, isospan, txyrel, psi, smax, ref lambda, ref debugInfo);
+			Stabi2(log, normSY, normSX, txy, isospan, txyrel, psi, smax, ref lambda, ref debugInfo);
 			log.Add("lambda=" + lambda.ToString("F5"));
 			// minhel records the gentlest tangent at which any point failed. It starts at 0.8 in
 			// Sliq_Calc.
@@ -740,12 +740,12 @@ namespace Quarovan.FlowSlide.Data
 				}
 			}
 			sliqInfo.Tgalfinsta = model.Beta;
-			sliqInfo.Tgalpinsta = num3;
-			sliqInfo.Koinsta = num2;
-			sliqInfo.Pinsta = num6;
-			sliqInfo.Qinsta = num7;
+			sliqInfo.Tgalpinsta = alfafit;
+			sliqInfo.Koinsta = ko;
+			sliqInfo.Pinsta = normSgem;
+			sliqInfo.Qinsta = devspan;
 			sliqInfo.Labinsta = lambda;
-			sliqInfo.Alfafit = num3;
+			sliqInfo.Alfafit = alfafit;
 			sliqInfo.DebugInfo = debugInfo;
 
 			if (lambda < 0)
