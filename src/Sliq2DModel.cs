@@ -367,60 +367,60 @@ namespace Quarovan.FlowSlide.Data {
 			// slope equals the real toe span.
 			this.x1min = 0.0;
 			this.x2min = 0.0;
-			var oppervlak2 = double.MaxValue;
-			var num = 0.0;
-			var num2 = 0.0;
+			var smallestArea = double.MaxValue;
+			var x1Offset = 0.0;
+			var x2Offset = 0.0;
 			// Height of the equivalent fully submerged slope: the water level plus the dry part
 			// above water converted to a submerged-equivalent height. The water line at this level
 			// and the bed at 0 bound the imaginary slope.
-			var num3 = this.WaterLevel + this.HeightAboveWaterLevel;
+			var correctedHeight = this.WaterLevel + this.HeightAboveWaterLevel;
 			var xToe = GetXToe();
 			// X where the real slope crosses the water level, taken as a straight line from (0,
 			// Hoogte1+Hoogte2) to the toe. Example: toe 100, heights 20+0, water 15 gives
 			// 100*(1-15/20) = 25.
-			var num4 = xToe*(1.0 - this.WaterLevel/(this.Hoogte1 + this.Hoogte2));
+			var xAtWaterLevel = xToe*(1.0 - this.WaterLevel/(this.Hoogte1 + this.Hoogte2));
 			// Brute-force search over whole-metre shifts 0..99 of the top (left) and toe (right)
 			// ends. Only integer offsets are tried, so x1min and x2min are always whole numbers
 			// below 100, and the first pair found with the smallest area is kept.
 			for (var i = 0; i < 100; i++) {
 				for (var j = 0; j < 100; j++) {
-					num = i;
-					num2 = j;
-					var point2D = new Point2D(-num, num3);
-					var point2D2 = new Point2D(xToe - num2, 0.0);
-					var point2D3 = new Point2D(0.0, num3);
-					var point2D4 = new Point2D(xToe,0.0);
-					var point2D5 = new Point2D(num4, this.WaterLevel );
-					var point2D6 = new Point2D();
-					var point2D7 = new Point2D();
-					Routines2D.DetermineIf2DLinesIntersectStrickly(point2D, point2D2, point2D3, point2D5, ref point2D6);
+					x1Offset = i;
+					x2Offset = j;
+					var x1Point = new Point2D(-x1Offset, correctedHeight);
+					var x2Point = new Point2D(xToe - x2Offset, 0.0);
+					var topPoint = new Point2D(0.0, correctedHeight);
+					var toePoint = new Point2D(xToe,0.0);
+					var waterLevelPoint = new Point2D(xAtWaterLevel, this.WaterLevel );
+					var intersectTopPoint = new Point2D();
+					var intersectBottomPoint = new Point2D();
+					Routines2D.DetermineIf2DLinesIntersectStrickly(x1Point, x2Point, topPoint, waterLevelPoint, ref intersectTopPoint);
 					// A failed intersection can leave the ref point null. A default point is put
 					// back so the Y checks below reject the pair instead of throwing.
-					if (point2D6 == null) {
-						point2D6 = new Point2D();
+					if (intersectTopPoint == null) {
+						intersectTopPoint = new Point2D();
 					}
-					Routines2D.DetermineIf2DLinesIntersectStrickly(point2D, point2D2, point2D5, point2D4, ref point2D7);
-					if (point2D7 == null) {
-						point2D7 = new Point2D();
+					Routines2D.DetermineIf2DLinesIntersectStrickly(x1Point, x2Point, waterLevelPoint, toePoint, ref intersectBottomPoint);
+					if (intersectBottomPoint == null) {
+						intersectBottomPoint = new Point2D();
 					}
 					// The candidate line must cut the real slope above the water line in the upper
 					// segment and below it in the lower segment. Otherwise the three triangles
 					// would not describe the gap between the two slopes.
-					var flag = point2D6.Y <= num3 && point2D6.Y >= this.WaterLevel && point2D7.Y >= 0.0 && point2D7.Y <= this.WaterLevel ;
-					if (flag) {
+					var isCandidate = intersectTopPoint.Y <= correctedHeight && intersectTopPoint.Y >= this.WaterLevel && intersectBottomPoint.Y >= 0.0 && intersectBottomPoint.Y <= this.WaterLevel ;
+					if (isCandidate) {
 						// Sum of the three triangles between the candidate line and the real
 						// slope. The pair with the least difference in area is the equivalent
 						// slope.
-						var num5 = Sliq2DModel.ComputeTriangleArea(point2D, point2D3, point2D6) + Sliq2DModel.ComputeTriangleArea(point2D6, point2D5, point2D7) + Sliq2DModel.ComputeTriangleArea(point2D7, point2D2, point2D4);
-						if (num5 < oppervlak2) {
-							this.x1min = num;
-							this.x2min = num2;
-							oppervlak2 = num5;
-							this.minIntersectTopPoint = new Point2D(point2D6);
-							this.minIntersectBottomPoint = new Point2D(point2D7);
-							this.minX1Point = new Point2D(point2D);
-							this.minX2Point = new Point2D(point2D2);
-							this.minWLPoint = new Point2D(point2D5);
+						var area = Sliq2DModel.ComputeTriangleArea(x1Point, topPoint, intersectTopPoint) + Sliq2DModel.ComputeTriangleArea(intersectTopPoint, waterLevelPoint, intersectBottomPoint) + Sliq2DModel.ComputeTriangleArea(intersectBottomPoint, x2Point, toePoint);
+						if (area < smallestArea) {
+							this.x1min = x1Offset;
+							this.x2min = x2Offset;
+							smallestArea = area;
+							this.minIntersectTopPoint = new Point2D(intersectTopPoint);
+							this.minIntersectBottomPoint = new Point2D(intersectBottomPoint);
+							this.minX1Point = new Point2D(x1Point);
+							this.minX2Point = new Point2D(x2Point);
+							this.minWLPoint = new Point2D(waterLevelPoint);
 						}
 					}
 				}
@@ -429,14 +429,14 @@ namespace Quarovan.FlowSlide.Data {
 
 		public static double ComputeTriangleArea(Point2D p1, Point2D p2, Point2D p3)
 		{
-			var num = Routines2D.Compute2DDistance(p1.X, p1.Y, p2.X, p2.Y);
-			var num2 = Routines2D.Compute2DDistance(p2.X, p2.Y, p3.X, p3.Y);
-			var num3 = Routines2D.Compute2DDistance(p3.X, p3.Y, p1.X, p1.Y);
+			var sideA = Routines2D.Compute2DDistance(p1.X, p1.Y, p2.X, p2.Y);
+			var sideB = Routines2D.Compute2DDistance(p2.X, p2.Y, p3.X, p3.Y);
+			var sideC = Routines2D.Compute2DDistance(p3.X, p3.Y, p1.X, p1.Y);
 			// Heron's formula with the semi-perimeter. Rounding on a degenerate triangle can make
-			// the product slightly negative, and Sqrt then returns NaN; NaN fails the "num5 <
-			// oppervlak2" test, so that candidate is skipped.
-			var num4 = (num + num2 + num3)/2.0;
-			return Math.Sqrt(num4*(num4 - num)*(num4 - num2)*(num4 - num3));
+			// the product slightly negative, and Sqrt then returns NaN; NaN fails the "area <
+			// smallestArea" test, so that candidate is skipped.
+			var halfPerimeter = (sideA + sideB + sideC)/2.0;
+			return Math.Sqrt(halfPerimeter*(halfPerimeter - sideA)*(halfPerimeter - sideB)*(halfPerimeter - sideC));
 		}
 
 		public double GetTaludLength()
@@ -478,27 +478,27 @@ namespace Quarovan.FlowSlide.Data {
 		public double GetXKnik() => this.GetXLength(KnikPositie.BovenKnik);
 
 		public void UpdateXY(SliqInfo sliqInfo) {
-			var a = Math.Sin(Math.Atan(CorrectedBeta));
-			var a2 = Math.Cos(Math.Atan(CorrectedBeta));
+			var sinBeta = Math.Sin(Math.Atan(CorrectedBeta));
+			var cosBeta = Math.Cos(Math.Atan(CorrectedBeta));
 			// Rotates the grid coordinates (XRas along the corrected slope, YRas inward and normal
 			// to it) into model X/Z. The origin is the shifted top corner (-x1min,
 			// CorrectedHeight). This needs the offsets from the last ComputeImaginarySlope.
-			sliqInfo.X = -this.x1min + sliqInfo.XRas*a2 - sliqInfo.YRas*a;
-			sliqInfo.Z = this.CorrectedHeight - sliqInfo.XRas*a -sliqInfo.YRas*a2;
+			sliqInfo.X = -this.x1min + sliqInfo.XRas*cosBeta - sliqInfo.YRas*sinBeta;
+			sliqInfo.Z = this.CorrectedHeight - sliqInfo.XRas*sinBeta -sliqInfo.YRas*cosBeta;
 		}
 
 		public double GetXAtXRas(double xTalud)
 		{
 			if (this.Knik && this.Alfa != 0.0) {
-				var num = GetTaludLength(KnikPositie.BovenKnik);
-				if (xTalud < num) {
+				var upperLength = GetTaludLength(KnikPositie.BovenKnik);
+				if (xTalud < upperLength) {
 					// On the upper segment, the distance along the slope is scaled linearly to
 					// horizontal distance.
-					return xTalud*(this.GetXKnik()/num);
+					return xTalud*(this.GetXKnik()/upperLength);
 				}
-				var num2 = this.GetTaludLength(KnikPositie.OnderKnik);
-				var num3 = this.Hoogte1/this.Beta;
-				return this.GetXKnik() + (xTalud - num)*(num3/num2);
+				var lowerLength = this.GetTaludLength(KnikPositie.OnderKnik);
+				var lowerXLength = this.Hoogte1/this.Beta;
+				return this.GetXKnik() + (xTalud - upperLength)*(lowerXLength/lowerLength);
 			} else {
 				return xTalud*(this.GetXToe()/this.GetTaludLength());
 			}
@@ -555,9 +555,9 @@ namespace Quarovan.FlowSlide.Data {
 		public Series GetInstabilitySeries()
 		{
 			var series = new Series("Instable Points");
-			var list = new List<object>();
-			var list2 = new List<double>();
-			var list3 = new List<string>();
+			var xValues = new List<object>();
+			var yValues = new List<double>();
+			var descriptions = new List<string>();
 			if (this.SliqInfo != null) {
 				for (var i = SliqInfo.GetLowerBound(0); i <= SliqInfo.GetUpperBound(0); i++) {
 					for (var j = SliqInfo.GetLowerBound(1); j <= SliqInfo.GetUpperBound(1); j++) {
@@ -568,28 +568,28 @@ namespace Quarovan.FlowSlide.Data {
 							// With FillHoles set, points enclosed by instable ones count as
 							// instable. GetStabilitySeries uses the exact complement, so each
 							// shown point is in exactly one series.
-							var flag = (sliqInfo.Instable || ( this.FillHoles && sliqInfo.IsSurroundedByInstablePoints)) && (this.ShowImaginaryPoints || !sliqInfo.Imaginary);
-							if (flag) {
-								list.Add(Math.Round(sliqInfo.X, 2));
-								list2.Add(Math.Round(sliqInfo.Z, 2));
-								list3.Add(GetDescription(sliqInfo));
+							var showAsInstable = (sliqInfo.Instable || ( this.FillHoles && sliqInfo.IsSurroundedByInstablePoints)) && (this.ShowImaginaryPoints || !sliqInfo.Imaginary);
+							if (showAsInstable) {
+								xValues.Add(Math.Round(sliqInfo.X, 2));
+								yValues.Add(Math.Round(sliqInfo.Z, 2));
+								descriptions.Add(GetDescription(sliqInfo));
 							}
 						}
 					}
 				}
 			}
-			series.XValues = list.ToArray();
-			series.YValues = list2.ToArray();
-			series.Descriptions = list3.ToArray();
+			series.XValues = xValues.ToArray();
+			series.YValues = yValues.ToArray();
+			series.Descriptions = descriptions.ToArray();
 			return series;
 		}
 
 		public Series GetStabilitySeries()
 		{
 			var series = new Series("Stable Points");
-			var list = new List<object>();
-			var list2 = new List<double>();
-			var list3 = new List<string>();
+			var xValues = new List<object>();
+			var yValues = new List<double>();
+			var descriptions = new List<string>();
 			if (this.SliqInfo != null) {
 				for (var i = SliqInfo.GetLowerBound(0); i <= SliqInfo.GetUpperBound(0); i++) {
 					for (var j = SliqInfo.GetLowerBound(1); j <= SliqInfo.GetUpperBound(1); j++) {
@@ -598,19 +598,19 @@ namespace Quarovan.FlowSlide.Data {
 							this.UpdateXY(sliqInfo);
 							// Must stay the negation of the instability condition apart from the
 							// imaginary filter, so that no point is plotted twice or dropped.
-							var flag = !sliqInfo.Instable && (!this.FillHoles || !sliqInfo.IsSurroundedByInstablePoints) && ( this.ShowImaginaryPoints || !sliqInfo.Imaginary);
-							if (flag) {
-								list.Add(Math.Round(sliqInfo.X, 2));
-								list2.Add(Math.Round(sliqInfo.Z, 2));
-								list3.Add(GetDescription(sliqInfo));
+							var showAsStable = !sliqInfo.Instable && (!this.FillHoles || !sliqInfo.IsSurroundedByInstablePoints) && ( this.ShowImaginaryPoints || !sliqInfo.Imaginary);
+							if (showAsStable) {
+								xValues.Add(Math.Round(sliqInfo.X, 2));
+								yValues.Add(Math.Round(sliqInfo.Z, 2));
+								descriptions.Add(GetDescription(sliqInfo));
 							}
 						}
 					}
 				}
 			}
-			series.XValues = list.ToArray();
-			series.YValues = list2.ToArray();
-			series.Descriptions = list3.ToArray();
+			series.XValues = xValues.ToArray();
+			series.YValues = yValues.ToArray();
+			series.Descriptions = descriptions.ToArray();
 			return series;
 		}
 
@@ -618,8 +618,8 @@ namespace Quarovan.FlowSlide.Data {
 		{
 			var series = new Series("Imaginary Water", SeriesType.Line);
 			series.XValues = new object[] { -1 * Sliq2DModel.diagramOffset, GetXToe() + Sliq2DModel.diagramOffset };
-			var num = this.WaterLevel + this.HeightAboveWaterLevel;
-			series.YValues = new[] { num, num };
+			var correctedHeight = this.WaterLevel + this.HeightAboveWaterLevel;
+			series.YValues = new[] { correctedHeight, correctedHeight };
 			return series;
 		}
 
@@ -628,14 +628,14 @@ namespace Quarovan.FlowSlide.Data {
 			// Runs the search on every call so the offsets follow the current input. GetHelpSeries
 			// reads the points stored by this search.
 			ComputeImaginarySlope();
-			var num = this.WaterLevel + this.HeightAboveWaterLevel;
+			var correctedHeight = this.WaterLevel + this.HeightAboveWaterLevel;
 			var series = new Series("Imaginary Bottom", SeriesType.Line)
 				             {
 					             XValues =
 						             new object[] {
 							             -1 * Sliq2DModel.diagramOffset, -x1min, (GetXToe() - x2min),
 							             GetXToe() + Sliq2DModel.diagramOffset
-						             }, YValues = new[] { num, num, 0, 0 }
+						             }, YValues = new[] { correctedHeight, correctedHeight, 0, 0 }
 				             };
 			return series;
 		}
