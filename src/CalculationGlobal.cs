@@ -346,11 +346,11 @@ namespace Quarovan.FlowSlide.Data
             calculatedPorePressure = 0;
 
             double LayerTotalStress = 0.0;
-            double ToeOfLayerAtt_this_Point = SurfaceLine.Geometry.GetZAtX(xCoor);
+            double surfaceLevelAtX = SurfaceLine.Geometry.GetZAtX(xCoor);
 
             // Above the surface line only water is present, and nothing at all above the water
             // level.
-            if (depth > ToeOfLayerAtt_this_Point)
+            if (depth > surfaceLevelAtX)
             {
                 //boven de surfaceline bestaat geen grond, enkel waterdruk wordt gevonden op positie x
                 if (depth < WaterLevel)
@@ -362,11 +362,11 @@ namespace Quarovan.FlowSlide.Data
             else
             {
                 //set TotalStress op hoge waterspanning indien nodig
-                if (ToeOfLayerAtt_this_Point < WaterLevel)
+                if (surfaceLevelAtX < WaterLevel)
                 {
                     // Free water standing above the ground surface is added as a load on top of
                     // the soil column.
-                    TotalStress = (WaterLevel - ToeOfLayerAtt_this_Point) * UnitWeightOfWater;
+                    TotalStress = (WaterLevel - surfaceLevelAtX) * UnitWeightOfWater;
                 }
 
                 // AddTotalStress telt het spanningsprofiel op voor horizon "Layer" en optioneel een aggregatie voor de gelegen-tussen punten
@@ -376,8 +376,8 @@ namespace Quarovan.FlowSlide.Data
                     // are added, the layer that contains the depth is cut at it, and the loop
                     // stops at the first layer below. Soil above the ground surface at this x is
                     // taken off again, since the free water above the ground already stands there.
-                    if (SoilProfile.Layers[i].TopLevel > ToeOfLayerAtt_this_Point)
-                        TotalStress -= AddTotalStress(SoilProfile.Layers[i], WaterLevel, UnitWeightOfWater, Math.Max(ToeOfLayerAtt_this_Point, SoilProfile.Layers[i].BottomLevel));
+                    if (SoilProfile.Layers[i].TopLevel > surfaceLevelAtX)
+                        TotalStress -= AddTotalStress(SoilProfile.Layers[i], WaterLevel, UnitWeightOfWater, Math.Max(surfaceLevelAtX, SoilProfile.Layers[i].BottomLevel));
                     if (SoilProfile.Layers[i].BottomLevel >= depth)
                     {
                         LayerTotalStress = AddTotalStress(SoilProfile.Layers[i], WaterLevel, UnitWeightOfWater, SoilProfile.Layers[i].BottomLevel);

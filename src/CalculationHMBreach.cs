@@ -79,7 +79,7 @@ namespace Quarovan.FlowSlide.Data
             double splitLayerHeight;
             double totalFrictionAngle = 0.0;
             double totalDryDensity = 0.0;
-            double totalDensity = 0.0;
+            double totalThickness = 0.0;
             double thickness = 0;
 
             double waterLevel = flowSlideProject.FlowSlideCalculationParameters.CalculationParametersGeneral.Waterlevel;
@@ -115,9 +115,7 @@ namespace Quarovan.FlowSlide.Data
                             thickness = soilLayer.TopLevel - soilLayer.BottomLevel;
                             totalFrictionAngle = soilLayer.Soil.FrictionAngle * thickness;
                             totalDryDensity = soilLayer.Soil.GammaKorrel * 1000 / calculationParameters.g * thickness; // from kN/m3 to kg/m3 
-                            // Despite its name, totalDensity sums thicknesses and is the weight
-                            // divisor of both averages.
-                            totalDensity = thickness;
+                            totalThickness = thickness;
                         }
                     }
                 }
@@ -154,7 +152,7 @@ namespace Quarovan.FlowSlide.Data
                         thickness = soilLayer.TopLevel - soilLayer.BottomLevel;
                         totalFrictionAngle += soilLayer.Soil.FrictionAngle * thickness;
                         totalDryDensity += soilLayer.Soil.GammaKorrel * 1000 / calculationParameters.g * thickness;
-                        totalDensity += thickness;
+                        totalThickness += thickness;
                     }
                     else
                     {
@@ -170,10 +168,10 @@ namespace Quarovan.FlowSlide.Data
             }
 
             // set calculation parameters
-            calculationParameters.FrictionAngle = totalFrictionAngle / totalDensity;
+            calculationParameters.FrictionAngle = totalFrictionAngle / totalThickness;
             // Example: 2 m of gravel at 26.5 kN/m3 and 1 m of sand at 26.0 kN/m3, with g = 9.81,
             // give (2*2701 + 1*2650)/3 = about 2684 kg/m3.
-            calculationParameters.RhoSandGrains = totalDryDensity / totalDensity;
+            calculationParameters.RhoSandGrains = totalDryDensity / totalThickness;
 
             // set the intersection points with the surfaceline in the Sandcluster
             foreach (var keyValuePair in sandClusters)
@@ -329,9 +327,8 @@ namespace Quarovan.FlowSlide.Data
                     // Kinematic viscosity in m2/s, falling with water temperature; at 20 degrees
                     // it gives 40/40 * 1e-6 = 1e-6.
                     double kv = 40.0 / (20.0 + calculationParameters.WaterTemp) * 1e-6;
-                    // The exponent 0.333 stands for a cube root, so param1 is the dimensionless
-                    // grain size.
-                    double param1 = d50 * Math.Pow(deltaRo * calculationParameters.g / (kv * kv), 0.333);
+                    // The exponent 0.333 stands for a cube root.
+                    double dimensionlessGrainSize = d50 * Math.Pow(deltaRo * calculationParameters.g / (kv * kv), 0.333);
                     double vstar  = Math.Sqrt(deltaRo * calculationParameters.g * d50);
 
                     double vcr1    = calculationParameters.A1N0 / (1.0 - p);
@@ -362,18 +359,18 @@ namespace Quarovan.FlowSlide.Data
                     double q         = deltaRo * c / (1 + deltaRo * c);
                     // The initial jet thickness follows from the chosen Froude number, h = (q^2 /
                     // (g' Fr^2))^(1/3).
-                    double flow_accel = Math.Pow(qs1 * qs1 / (q * calculationParameters.g * froude * froude), 0.333);
+                    double hStart = Math.Pow(qs1 * qs1 / (q * calculationParameters.g * froude * froude), 0.333);
                     double widthStart  = calculationParameters.InitialFlowWidth;
 
-                    double vel        = qs1 / flow_accel;
+                    double vel        = qs1 / hStart;
 
-                    double size_layer1 = Math.Pow(qs1 * qs1 / (q * calculationParameters.g), 0.333);
+                    double hCritical = Math.Pow(qs1 * qs1 / (q * calculationParameters.g), 0.333);
                     // The step length along the wall is half the critical thickness of the
                     // incoming flow; it is worked out again at the end of each layer.
-                    double deltaT     = 0.5 * size_layer1;
+                    double deltaT     = 0.5 * hCritical;
                     double cr0        = 0.0;
                     double zStart     = -currentHeight;
-                    double zCurBegin  = zStart + flow_accel * Math.Sin(alpha);
+                    double zCurBegin  = zStart + hStart * Math.Sin(alpha);
                     int    nSteps     = 1;
 
                     // state of the flow along the breach wall
@@ -400,7 +397,7 @@ namespace Quarovan.FlowSlide.Data
                             dhdx                        = calculationParameters.HydroGradient;
                             if (calculationParameters.Model == Computation.Turb)
                                 alphaC = breachSoilLayers[j].Alpha;
-                            param1 = d50 * Math.Pow(deltaRo * calculationParameters.g / (kv * kv), 0.333);
+                            dimensionlessGrainSize = d50 * Math.Pow(deltaRo * calculationParameters.g / (kv * kv), 0.333);
                             vstar  = Math.Sqrt(deltaRo * calculationParameters.g * d50);
 
                             cerVar1 = 0.01 * deltaRo * calculationParameters.g * Math.Pow(d50, 3) / (kv * kv);
@@ -468,7 +465,7 @@ namespace Quarovan.FlowSlide.Data
                                 if (!isJetTooShort)
                                 {
                                     // start values of the jet in this layer
-                                    hCur       = flow_accel;
+                                    hCur       = hStart;
                                     vc         = vel;
                                     cCur       = c;
                                     relDensity = deltaRo * cCur / (1 + deltaRo * cCur);
@@ -510,11 +507,11 @@ namespace Quarovan.FlowSlide.Data
                                             erosionSediment = (shields > calculationParameters.Beros)
                                                                   ? Math.Max(0.0, calculationParameters.Aeros *
                                                                                   Math.Pow(shields - calculationParameters.Beros, 1.5) *
-                                                                                  Math.Pow(param1, 0.3))
+                                                                                  Math.Pow(dimensionlessGrainSize, 0.3))
                                                                   : 0.0;
                                         else
                                             erosionSediment = Math.Max(0.0, calculationParameters.Aeros *
-                                                                            (Math.Sqrt(shields) - calculationParameters.Beros) * Math.Pow(param1, 0.3));
+                                                                            (Math.Sqrt(shields) - calculationParameters.Beros) * Math.Pow(dimensionlessGrainSize, 0.3));
 
                                         // Caps erosion so that the concentration cannot pass the
                                         // solid fraction 1 - p; above 1 % it shrinks as the flow
@@ -657,7 +654,7 @@ namespace Quarovan.FlowSlide.Data
                                                     ? (veros + vEntr - vc * dhds) / hCur - delvoc * (vc / widthCur)
                                                     : (veros + vEntr - vc * dhds) / hCur;
                                             double dcds = ((1.0 - p - cCur) * veros - cCur * vEntr) / qCur;
-                                            if (hCur < 0.1 * flow_accel)
+                                            if (hCur < 0.1 * hStart)
                                             {
                                                 // A thin jet shortens the step tenfold, and the
                                                 // shorter step then holds for all later steps and
@@ -783,7 +780,7 @@ namespace Quarovan.FlowSlide.Data
                         }
 
                         // the end of this layer is the start of the next layer
-                        flow_accel = hCur;
+                        hStart = hCur;
                         vel        = vc;
                         c          = cCur;
                         widthStart = widthCur;
@@ -794,8 +791,8 @@ namespace Quarovan.FlowSlide.Data
                         ms1        = msCur;
                         zCurBegin  = zwCur;
                         q = deltaRo * c / (1 + deltaRo * c);
-                        size_layer1 = Math.Pow(qs1 * qs1 / (q * calculationParameters.g), 0.333);
-                        deltaT = 0.5 * size_layer1;
+                        hCritical = Math.Pow(qs1 * qs1 / (q * calculationParameters.g), 0.333);
+                        deltaT = 0.5 * hCritical;
                         countPoints += nSteps;
                     }
                 }
@@ -812,8 +809,8 @@ namespace Quarovan.FlowSlide.Data
             var counter = 1;
             // Results are grouped by cluster id, which is the cluster key + 1; the loop stops at
             // the first missing id.
-            List<HMBreachInfo> aantalClusters = hmBreachInfos.Where(hm => hm.Id == counter).ToList();
-            while (aantalClusters.Count > 0)
+            List<HMBreachInfo> clusterInfos = hmBreachInfos.Where(hm => hm.Id == counter).ToList();
+            while (clusterInfos.Count > 0)
             {
                 for (double currentHeight = calculationParameters.MinInitializationHeight;
                     currentHeight < calculationParameters.MaxInitializationHeight + 1e-5;
@@ -821,7 +818,7 @@ namespace Quarovan.FlowSlide.Data
                 {
                     // Heights are matched within EPSILON, since repeated adding of the interval
                     // does not give exact values.
-                    List<HMBreachInfo> breachList = aantalClusters.Where(hm => Math.Abs(hm.CritHeight - currentHeight) < EPSILON).ToList();
+                    List<HMBreachInfo> breachList = clusterInfos.Where(hm => Math.Abs(hm.CritHeight - currentHeight) < EPSILON).ToList();
                     if (breachList.Count == 0)
                     {
                         // A height with no results ends the scan for this cluster, for instance
@@ -841,7 +838,7 @@ namespace Quarovan.FlowSlide.Data
                     finalList.Add(breachInfoFinal);
                 }
                 counter++;
-                aantalClusters = hmBreachInfos.Where(hm => hm.Id == counter).ToList();
+                clusterInfos = hmBreachInfos.Where(hm => hm.Id == counter).ToList();
             }
             return finalList;
         }

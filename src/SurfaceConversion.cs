@@ -32,23 +32,23 @@ namespace Quarovan.FlowSlide.Data
             double heightOfGeul = calculationGlobal.GeulTop - calculationGlobal.GeulBottom;
             // SlopeBeoordelingsNiveau is used as horizontal run per metre of drop. For example, a
             // channel 10 m high at 4 gives a slope ending 40 m past the berm.
-            double _MaxX = newX + heightOfGeul * calculationGlobal.SlopeBeoordelingsNiveau;
-            double _MaxZ;
+            double slopeEndX = newX + heightOfGeul * calculationGlobal.SlopeBeoordelingsNiveau;
+            double slopeEndZ;
             // If the slope would run past the last surface point, it is cut at that x. The depth
             // reached is then reduced in proportion: with 20 m left at ratio 4, the end lies 5 m
             // below the toe instead of the full channel height.
-            if (_MaxX > MaxX)
+            if (slopeEndX > MaxX)
             {
-                _MaxZ = DikeToe.Z - (MaxX - newX) / calculationGlobal.SlopeBeoordelingsNiveau;
+                slopeEndZ = DikeToe.Z - (MaxX - newX) / calculationGlobal.SlopeBeoordelingsNiveau;
                 newX = MaxX;
             }
             else
             {
-                _MaxZ = DikeToe.Z - heightOfGeul;
-                newX = _MaxX;
+                slopeEndZ = DikeToe.Z - heightOfGeul;
+                newX = slopeEndX;
             }
             // The end point gets y 0.0 rather than the toe's y, unlike the berm point above.
-            project.ResultsGlobal.SchematizationLine.Points.Add(new GeometryPoint(newX, 0.0, _MaxZ));
+            project.ResultsGlobal.SchematizationLine.Points.Add(new GeometryPoint(newX, 0.0, slopeEndZ));
         }
 
         /// <summary>
