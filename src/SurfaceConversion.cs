@@ -569,10 +569,10 @@ namespace Quarovan.FlowSlide.Data
         /// </summary>
         public static double DetermineSurfaceAreaBetweenTwoPoints(double zBottom, double zTop, SurfaceLine2 surfaceLine, double conversion)
         {
-            GeometryPoint pDtPolderSide = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DikeToeAtPolder);
+            GeometryPoint pPLLinePoint = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DikeToeAtPolder);
 
-            double x_Top = FindXAtSurface(surfaceLine, pDtPolderSide.X, zTop - conversion);
-            double x_Bottom = FindXAtSurface(surfaceLine, pDtPolderSide.X, zBottom - conversion);
+            double x_Top = FindXAtSurface(surfaceLine, pPLLinePoint.X, zTop - conversion);
+            double x_Bottom = FindXAtSurface(surfaceLine, pPLLinePoint.X, zBottom - conversion);
 
             //sorted on X
             surfaceLine.SortPoints();
@@ -646,16 +646,16 @@ namespace Quarovan.FlowSlide.Data
         /// </summary>
         public static double DetermineAverageSlope(SurfaceLine2 surfaceLine)
         {
-            GeometryPoint pDtPolderSide = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DitchDikeSide);
+            GeometryPoint pDtPLLineSide = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DitchDikeSide);
             GeometryPoint pPLLinePoint = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DikeToeAtPolder);
 
             double averageSlope = 0.0;
             double surfaceArea;
             double SideArea;
-            double zTop_Pos = pDtPolderSide.Z;
+            double zTop_Pos = pDtPLLineSide.Z;
             double zBottom_Pos = pPLLinePoint.Z;
             int indexBottom = surfaceLine.Geometry.Points.IndexOf(pPLLinePoint);
-            int indexTop = surfaceLine.Geometry.Points.IndexOf(pDtPolderSide);
+            int indexTop = surfaceLine.Geometry.Points.IndexOf(pDtPLLineSide);
 
             // A top at or below the bottom would make the height zero or negative in the divisions
             // below.
@@ -677,7 +677,7 @@ namespace Quarovan.FlowSlide.Data
             zTop_Pos = zTop_Pos + conversion;
             zBottom_Pos = zBottom_Pos + conversion;
             double averageH = 0.5 * (zTop_Pos + zBottom_Pos);
-            double widthVertical = Math.Abs(pDtPolderSide.X - pPLLinePoint.X);
+            double widthVertical = Math.Abs(pDtPLLineSide.X - pPLLinePoint.X);
             // Area of a rectangle at average height over the horizontal extent; this is the
             // reference for a straight slope.
             double horizontalAnalytic = widthVertical * 0.5 * (zTop_Pos + zBottom_Pos);
@@ -717,10 +717,10 @@ namespace Quarovan.FlowSlide.Data
         /// </summary>
         public static double DetermineAverageSlopeBetweenTwoPointsOfTheSurfaceLine(SurfaceLine2 surfaceLine, double zTop, double zBottom)
         {
-            GeometryPoint pDtPolderSide = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DikeToeAtPolder);
+            GeometryPoint pPLLinePoint = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DikeToeAtPolder);
 
-            double x_Top = FindXAtSurface(surfaceLine, pDtPolderSide.X, zTop);
-            double x_Bottom = FindXAtSurface(surfaceLine, pDtPolderSide.X, zBottom);
+            double x_Top = FindXAtSurface(surfaceLine, pPLLinePoint.X, zTop);
+            double x_Bottom = FindXAtSurface(surfaceLine, pPLLinePoint.X, zBottom);
             // Sorting happens after the x lookups, but DetermineSurfaceAreaBetweenTwoPoints sorts
             // the line again.
             surfaceLine.SortPoints();
@@ -803,22 +803,22 @@ namespace Quarovan.FlowSlide.Data
         {
             GeometryPoint pBedChannelSafetyLine = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DitchCenterSafetyLine);
             GeometryPoint pDtPolderSide = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DitchPolderSide);
-            GeometryPoint pStijghoogte = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DitchDikeSide);
+            GeometryPoint pDtPLLineSide = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DitchDikeSide);
 
             double deltaZ = pDtPolderSide.Z - pBedChannelSafetyLine.Z;
             double distP0P1 = 0.0;
             // Without DitchDikeSide or DitchCenterSafetyLine, the horizontal offset is taken as
             // zero.
-            if ((pStijghoogte != null) && (pBedChannelSafetyLine != null))
+            if ((pDtPLLineSide != null) && (pBedChannelSafetyLine != null))
             {
-                distP0P1 = Math.Abs(pStijghoogte.X - pBedChannelSafetyLine.X);
+                distP0P1 = Math.Abs(pDtPLLineSide.X - pBedChannelSafetyLine.X);
             }
-            double verificationVbot2 = 2 * deltaZ;
+            double twiceDepth = 2 * deltaZ;
             double distH1H0 = pDtPolderSide.X - pBedChannelSafetyLine.X;
-            double Ietsband1 = distH1H0 / (pDtPolderSide.Z - pBedChannelSafetyLine.Z);
+            double cotanDitchSide = distH1H0 / (pDtPolderSide.Z - pBedChannelSafetyLine.Z);
             // The angle is that of a rise of twice the ditch depth over twice its own run plus the
             // offset to DitchDikeSide.
-            double hoek = Math.Atan(verificationVbot2 / (verificationVbot2 * Ietsband1 + distP0P1));
+            double hoek = Math.Atan(twiceDepth / (twiceDepth * cotanDitchSide + distP0P1));
 
             return 1.0 / Math.Tan(hoek);
         }
@@ -935,22 +935,22 @@ namespace Quarovan.FlowSlide.Data
         {
             SurfaceLine2 calculatedSurfaceLine = new SurfaceLine2();
 
-            GeometryPoint pDtPolderSide = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DitchDikeSide);
-            GeometryPoint pDtPLLineSide = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DikeToeAtPolder);
+            GeometryPoint pDtPLLineSide = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DitchDikeSide);
+            GeometryPoint pPLLinePoint = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DikeToeAtPolder);
             // The sign gives the side on which DikeToeAtPolder lies relative to DitchDikeSide, and
             // so which way the index walk runs.
-            int CrossingDirection = Math.Sign(pDtPLLineSide.X - pDtPolderSide.X);
+            int CrossingDirection = Math.Sign(pPLLinePoint.X - pDtPLLineSide.X);
 
             GeometryPoint pLocWaterLevelInside = surfaceLine.CharacteristicPoints.GetGeometryPoint(CharacteristicPointType.DitchPolderSide);
             int indexWaterLevelInside = surfaceLine.Geometry.Points.IndexOf(pLocWaterLevelInside);
-            int indexPLLineSide = surfaceLine.Geometry.Points.IndexOf(pDtPLLineSide);
+            int indexPLLineSide = surfaceLine.Geometry.Points.IndexOf(pPLLinePoint);
             int j;
 
             // Only when the DitchPolderSide point lies above the phreatic level is there a part to
             // convert. Otherwise the points between the two indices are copied with their types.
             if (pLocWaterLevelInside.Z > freaticlevel)
             {
-                double x_coorWLInside = DetemineXCoorWaterInChannel(LocSurfacePoints, pLocWaterLevelInside.X, pDtPLLineSide.X, freaticlevel);
+                double x_coorWLInside = DetemineXCoorWaterInChannel(LocSurfacePoints, pLocWaterLevelInside.X, pPLLinePoint.X, freaticlevel);
                 if (CrossingDirection < 0)
                 {
                     for (j = indexWaterLevelInside; surfaceLine.Geometry.Points[j].X > x_coorWLInside; j--)
