@@ -62,10 +62,8 @@ namespace Quarovan.FlowSlide.Data
         {
             get
             {
-                double alpha = 0;
-                alpha = Math.Atan(Math.Abs(this.SurfaceLineTopPoint.Z - this.SurfaceLineBottomPoint.Z) /
+                return Math.Atan(Math.Abs(this.SurfaceLineTopPoint.Z - this.SurfaceLineBottomPoint.Z) /
                     (this.SurfaceLineTopPoint.X - this.SurfaceLineBottomPoint.X));
-                return alpha;
             }
         }
 
