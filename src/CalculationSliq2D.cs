@@ -556,12 +556,12 @@ namespace Quarovan.FlowSlide.Data
 			double Kee = 3.0 * (1.0 - 2.0 * nu) * evol;
 			decimal K11 = System.Convert.ToDecimal(Kee / (2.0 * (1.0 + nu)));
 			decimal K12 = (1m) / K11;
-			decimal K13 = new decimal(0, 0, 0, false, 1);
-			decimal K21 = new decimal(0, 0, 0, false, 1);
-			decimal K22 = new decimal(0, 0, 0, false, 1);
+			decimal K13 = 0.0m;
+			decimal K21 = 0.0m;
+			decimal K22 = 0.0m;
 			decimal K31 = System.Convert.ToDecimal((1 - nu * nuster) / Kee);
 			decimal K32 = System.Convert.ToDecimal(-nu * (1 + nuster) / Kee);
-			decimal K33 = new decimal(0, 0, 0, false, 1);
+			decimal K33 = 0.0m;
 			decimal K32b = K32;
 			decimal a33 = K12 + c1p;
 			decimal a34 = K13 + c2p;
